@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.Linq;
+
+using ZenraNia.Common;
+using ZenraNia.Libraries;
+
+namespace ZenraNia.Libraries.iTunes
+{
+    public static class FilterHelpers
+    {
+        /// <summary>
+        /// An empty genre list means no filter, so every track passes.
+        /// </summary>
+        internal static bool HasGenre(IEnumerable<string> genres, ITrack track)
+        {
+            var genre = ActivePatterns.Genre(track);
+
+            // Choice1Of2 is the empty case; any other input is matched by exact, case-sensitive
+            // string equality.
+            var w = Util.EmptyOrCons(genres);
+
+            if (w.IsChoice1Of2)
+            {
+                return true;
+            }
+
+            return genres.Any(g => string.Equals(g, genre));
+        }
+
+        /// <summary>
+        /// Same rule as HasGenre: empty artists matches all.
+        /// </summary>
+        internal static bool HasArtist(IEnumerable<string> artists, ITrack track)
+        {
+            var artist = ActivePatterns.Artist(track);
+
+            var w = Util.EmptyOrCons(artists);
+
+            if (w.IsChoice1Of2)
+            {
+                return true;
+            }
+
+            return artists.Any(a => string.Equals(a, artist));
+        }
+
+        /// <summary>
+        /// Same rule: empty albums matches all.
+        /// </summary>
+        internal static bool HasAlbum(IEnumerable<string> albums, ITrack track)
+        {
+            var album = ActivePatterns.Album(track);
+
+            var w = Util.EmptyOrCons(albums);
+
+            if (w.IsChoice1Of2)
+            {
+                return true;
+            }
+
+            return albums.Any(a => string.Equals(a, album));
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ZenraNia.Libraries.WindowsMediaPlayer
+{
+    using Microsoft.FSharp.Collections;
+    using Microsoft.FSharp.Core;
+
+    [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.Module)]
+    public static class QueryHelpers
+    {
+        /// <summary>
+        /// Returns the Cartesian product of the three value lists, first values outermost. Each
+        /// element is a list of three clauses, each clause being [attribute, "Equals", value].
+        /// Count is n1*n2*n3, e.g. 2*3*1 = 6; any empty value list gives an empty result.
+        /// </summary>
+        internal static FSharpList<FSharpList<FSharpList<string>>> BuildTripleCondition(string firstAttribute, IEnumerable<string> firstValues, string secondAttribute, IEnumerable<string> secondValues, string thirdAttribute, IEnumerable<string> thirdValues)
+        {
+            // Yields one list per first value, each holding all combinations for that value.
+            var i = Microsoft.FSharp.Collections.ListModule.Map(
+            FuncConvert.ToFSharpFunc((string v1) =>
+            {
+                var inner = Microsoft.FSharp.Collections.ListModule.Map(
+                            FuncConvert.ToFSharpFunc((string v2) => Microsoft.FSharp.Collections.ListModule.Map(
+                                FuncConvert.ToFSharpFunc((string v3) => FSharpList<FSharpList<string>>.Cons(FSharpList<string>.Cons(firstAttribute, FSharpList<string>.Cons("Equals", FSharpList<string>.Cons(v1, FSharpList<string>.Empty))), FSharpList<FSharpList<string>>.Cons(FSharpList<string>.Cons(secondAttribute, FSharpList<string>.Cons("Equals", FSharpList<string>.Cons(v2, FSharpList<string>.Empty))), FSharpList<FSharpList<string>>.Cons(FSharpList<string>.Cons(thirdAttribute, FSharpList<string>.Cons("Equals", FSharpList<string>.Cons(v3, FSharpList<string>.Empty))), FSharpList<FSharpList<string>>.Empty)))),
+                                Microsoft.FSharp.Collections.ListModule.OfSeq<string>(thirdValues))),
+                            Microsoft.FSharp.Collections.ListModule.OfSeq<string>(secondValues));
+                // Flattens the per-second-value lists so this first value contributes n2*n3
+                // combinations.
+                return ListModule.Concat(inner);
+            }),
+            Microsoft.FSharp.Collections.ListModule.OfSeq<string>(firstValues));
+            Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Collections.FSharpList<string>>>> q = i;
+            // Flattens across first values, keeping first-value order, then second, then third.
+            return ListModule.Concat(q);
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Xml.Linq;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+
+namespace ZenraNia.WebData
+{
+  public static partial class XmlHelpers
+  {
+    /// <summary>
+    /// Follows the path one child element at a time. If a step is missing, the next step throws
+    /// NullReferenceException, which callers catch.
+    /// </summary>
+    public static XElement GetElement(FSharpList<string> path, XElement x)
+    {
+      return ListModule.Fold(FSharpFunc<XElement, FSharpFunc<string, XElement>>.FromConverter(acc => FSharpFunc<string, XElement>.FromConverter(elem => acc.Element(elem))), x, path);
+    }
+
+    public static IEnumerable<XElement> GetElements(FSharpList<string> path, XElement x)
+    {
+      for(;;) {
+        var currentPath = path;
+
+        // With an empty path, this returns all direct children of x.
+        if (currentPath.TailOrNull == null) {
+          return x.Elements();
+        }
+        else {
+          // For the last name in the path, this returns every matching child rather than only the
+          // first.
+          if (currentPath.TailOrNull.TailOrNull == null) {
+            var lastName = currentPath.HeadOrDefault;
+            // xname builds the XName from x, so its namespace handling applies at each step.
+            return x.Elements(xname(lastName, x));
+          }
+          else {
+            var rest = currentPath.TailOrNull;
+            var name = currentPath.HeadOrDefault;
+            x = x.Element(xname(name, x));
+            path = rest;
+          }
+        }
+      }
+    }
+
+    public static bool AttributeHasValue(string attribute, string value, XElement x)
+    {
+      return GetAttributeValue(attribute, x) == value;
+    }
+  }
+}
