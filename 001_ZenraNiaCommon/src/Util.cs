@@ -24,7 +24,7 @@ namespace ZenraNia.Common
             public override Key Invoke(T x)
             {
                 var key = fn.Invoke(x);
-                throw new NotSupportedException();
+                return LanguagePrimitives.UnaryNegationDynamic<Key, Key>(key);
             }
         }
 
@@ -51,7 +51,7 @@ namespace ZenraNia.Common
         /// the tail enumerates it again, so the source must allow more than one enumeration.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        public static FSharpChoice<Unit, Tuple<T, IEnumerable<T>>> HeadTail<T>(IEnumerable<T> xs)
+        public static FSharpChoice<Unit, Tuple<T, IEnumerable<T>>> EmptyOrCons<T>(IEnumerable<T> xs)
             => Microsoft.FSharp.Collections.SeqModule.IsEmpty<T>(xs) ?
                     FSharpChoice<Unit, Tuple<T, IEnumerable<T>>>.NewChoice1Of2(null) :
             FSharpChoice<Unit, Tuple<T, IEnumerable<T>>>.NewChoice2Of2(
@@ -71,7 +71,7 @@ namespace ZenraNia.Common
 
             // The source is tested before n, so even a call with n <= 0 enumerates the source
             // once.
-            var matchValue = HeadTail(xs);
+            var matchValue = EmptyOrCons(xs);
 
             if (matchValue.IsChoice1Of2)
             {
@@ -95,5 +95,26 @@ namespace ZenraNia.Common
             }
         }
 
+        public static K GetKey<K, V>(K k, V v) => k;
+
+        public static V GetValue<K, V>(K k, V v) => v;
+
+        public static T Identity<T>(T x) => x;
+
+        public static bool invert<T>(FSharpFunc<T, bool> f, T x) => !f.Invoke(x);
+
+        public static bool? nullable(bool b) => b;
+
+        /// <summary>
+        /// Choice1Of2 when the list holds no non-blank string (empty, or blanks only); otherwise
+        /// Choice2Of2 with the non-blank strings.
+        /// </summary>
+        public static FSharpChoice<Unit, IEnumerable<string>> isBlanks(IEnumerable<string> xs)
+        {
+            var values = xs.Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
+            return values.Count == 0 ?
+                FSharpChoice<Unit, IEnumerable<string>>.NewChoice1Of2(null) :
+                FSharpChoice<Unit, IEnumerable<string>>.NewChoice2Of2(values);
+        }
     }
 }

@@ -60,5 +60,13 @@ namespace ZenraNia.Libraries.iTunes
 
             return albums.Any(a => string.Equals(a, album));
         }
+
+        /// <summary>
+        /// Videos (movies, music videos, TV shows) are left out; other tracks count as audio.
+        /// </summary>
+        internal static bool IsAudio(iTunesLib.IITTrack track)
+        {
+            return !(track is iTunesLib.IITFileOrCDTrack file) || file.VideoKind == iTunesLib.ITVideoKind.ITVideoKindNone;
+        }
     }
 }

@@ -15,5 +15,22 @@ namespace ZenraNia.Libraries.iTunes
         internal IITTrack track;
 
         public Track(IITTrack track) => this.track = track;
+
+        public string Title => track.Name;
+
+        /// <summary>
+        /// The player gives whole seconds.
+        /// </summary>
+        public double Length => track.Duration;
+
+        public string Genre => track.Genre;
+
+        public string Album => track.Album;
+
+        public string Artist => track.Artist;
+
+        public int Playcount => track.PlayedCount;
+
+        public int Year => track.Year;
     }
 }

@@ -45,6 +45,10 @@ namespace ZenraNia.Libraries.iTunes
             }
         }
 
+        string ILibrary.GetName() => "iTunes";
+
+        bool ILibrary.IsAvailable() => InstallationDetection.IsITunesInstalled();
+
         IEnumerable<string> ILibrary.GetGenres()
         {
             this.Init();

@@ -9,6 +9,49 @@ namespace ZenraNia.Libraries.WindowsMediaPlayer
     [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.Module)]
     public static class QueryHelpers
     {
+        internal static FSharpList<string> Clause(string attribute, string value) =>
+            FSharpList<string>.Cons(attribute, FSharpList<string>.Cons("Equals", FSharpList<string>.Cons(value, FSharpList<string>.Empty)));
+
+        /// <summary>
+        /// One group a value, each holding the one clause [attribute, "Equals", value]; no values
+        /// give no groups.
+        /// </summary>
+        internal static FSharpList<FSharpList<FSharpList<string>>> BuildCondition(string attribute, IEnumerable<string> values)
+        {
+            return ListModule.Map(FuncConvert.ToFSharpFunc((string v) => FSharpList<FSharpList<string>>.Cons(Clause(attribute, v), FSharpList<FSharpList<string>>.Empty)),
+                ListModule.OfSeq(values));
+        }
+
+        /// <summary>
+        /// The Cartesian product of the two value lists, first values outermost, a group of two
+        /// clauses each.
+        /// </summary>
+        internal static FSharpList<FSharpList<FSharpList<string>>> BuildDoubleCondition(string firstAttribute, IEnumerable<string> firstValues, string secondAttribute, IEnumerable<string> secondValues)
+        {
+            return ListModule.Collect(FuncConvert.ToFSharpFunc((string v1) =>
+                ListModule.Map(FuncConvert.ToFSharpFunc((string v2) =>
+                    FSharpList<FSharpList<string>>.Cons(Clause(firstAttribute, v1), FSharpList<FSharpList<string>>.Cons(Clause(secondAttribute, v2), FSharpList<FSharpList<string>>.Empty))),
+                    ListModule.OfSeq(secondValues))),
+                ListModule.OfSeq(firstValues));
+        }
+
+        /// <summary>
+        /// Each clause becomes a condition of the query; each group after the first starts with
+        /// beginNextGroup, so clauses in a group must all hold and any group may.
+        /// </summary>
+        internal static void AddParameters(WMPLib.IWMPQuery query, FSharpList<FSharpList<FSharpList<string>>> groups)
+        {
+            bool first = true;
+            foreach (var group in groups)
+            {
+                if (!first)
+                    query.beginNextGroup();
+                first = false;
+                foreach (var clause in group)
+                    query.addCondition(clause[0], clause[1], clause[2]);
+            }
+        }
+
         /// <summary>
         /// Returns the Cartesian product of the three value lists, first values outermost. Each
         /// element is a list of three clauses, each clause being [attribute, "Equals", value].

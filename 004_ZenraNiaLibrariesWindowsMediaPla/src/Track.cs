@@ -12,6 +12,19 @@ namespace ZenraNia.Libraries.WindowsMediaPlayer
 			this.track = track;
 		}
 
+		string ITrack.Title => track.getItemInfo("Title");
+
+		/// <summary>
+		/// Seconds; a missing or non-numeric duration is 0.
+		/// </summary>
+		double ITrack.Length => double.TryParse(track.getItemInfo("Duration"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double length) ? length : 0.0;
+
+		string ITrack.Album => track.getItemInfo("Album");
+
+		string ITrack.Artist => track.getItemInfo("Artist");
+
+		int ITrack.Playcount => int.TryParse(track.getItemInfo("UserPlayCount"), out int count) ? count : 0;
+
 		string ITrack.Genre
 		{
 			get

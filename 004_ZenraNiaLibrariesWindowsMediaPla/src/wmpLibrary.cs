@@ -43,6 +43,22 @@ namespace ZenraNia.Libraries.WindowsMediaPlayer
 			}
 		}
 
+		string ILibrary.GetName() => "Windows Media Player";
+
+		System.Collections.Generic.IEnumerable<string> ILibrary.GetGenres()
+		{
+			Init();
+
+			return StringList("Genre", Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Collections.FSharpList<string>>>.Empty);
+		}
+
+		System.Collections.Generic.IEnumerable<string> ILibrary.GetArtists(System.Collections.Generic.IEnumerable<string> genres)
+		{
+			Init();
+
+			return StringList("Artist", QueryHelpers.BuildCondition("Genre", genres));
+		}
+
 		bool ILibrary.IsAvailable()
 		{
 			// Availability is tested by creating a player; any exception means the library can't

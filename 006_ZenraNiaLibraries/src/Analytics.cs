@@ -128,6 +128,48 @@ namespace ZenraNia.Libraries
             return GetResults(tracks, level, shouldAverage, false, extractFieldFn);
         }
 
+        [Serializable]
+        internal class SumOfValues : FSharpFunc<IEnumerable<Tuple<Tuple<string, string>, double>>, double>
+        {
+            public FSharpFunc<Tuple<Tuple<string, string>, double>, double> valueFn;
+            internal SumOfValues(FSharpFunc<Tuple<Tuple<string, string>, double>, double> valueFn) => this.valueFn = valueFn;
+
+            public override double Invoke(IEnumerable<Tuple<Tuple<string, string>, double>> rows) => Microsoft.FSharp.Collections.SeqModule.Sum(Microsoft.FSharp.Collections.SeqModule.Map(valueFn, rows));
+        }
+
+        [Serializable]
+        internal class AverageOfValues : FSharpFunc<IEnumerable<Tuple<Tuple<string, string>, double>>, double>
+        {
+            public FSharpFunc<Tuple<Tuple<string, string>, double>, double> valueFn;
+            internal AverageOfValues(FSharpFunc<Tuple<Tuple<string, string>, double>, double> valueFn) => this.valueFn = valueFn;
+
+            public override double Invoke(IEnumerable<Tuple<Tuple<string, string>, double>> rows) => Microsoft.FSharp.Collections.SeqModule.Average(Microsoft.FSharp.Collections.SeqModule.Map(valueFn, rows));
+        }
+
+        [Serializable]
+        internal class TrackDuration : FSharpFunc<ITrack, double>
+        {
+            public override double Invoke(ITrack track) => track.Length;
+        }
+
+        [Serializable]
+        internal class TrackSongCount : FSharpFunc<ITrack, double>
+        {
+            public override double Invoke(ITrack track) => 1.0;
+        }
+
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1 })]
+        public static IEnumerable<Tuple<Tuple<string, string>, double>> GetDurations(ILibrary lib, ZenraNia.Common.Levels.Level level, bool shouldAverage, IEnumerable<string> genres, IEnumerable<string> artists, IEnumerable<string> albums)
+            => GetDurationsFromTracks(lib.GetTracks(genres, artists, albums), level, shouldAverage);
+
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1 })]
+        public static IEnumerable<Tuple<Tuple<string, string>, double>> GetPlaycounts(ILibrary lib, ZenraNia.Common.Levels.Level level, bool shouldAverage, IEnumerable<string> genres, IEnumerable<string> artists, IEnumerable<string> albums)
+            => GetPlaycountsFromTracks(lib.GetTracks(genres, artists, albums), level, shouldAverage);
+
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1 })]
+        public static IEnumerable<Tuple<Tuple<string, string>, double>> GetSongCounts(ILibrary lib, ZenraNia.Common.Levels.Level level, bool shouldAverage, IEnumerable<string> genres, IEnumerable<string> artists, IEnumerable<string> albums)
+            => GetSongCountsFromTracks(lib.GetTracks(genres, artists, albums), level, shouldAverage);
+
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1 })]
         public static IEnumerable<Tuple<string, int>> GetYears<a>(ILibrary lib, ZenraNia.Common.Levels.Level level, a _arg1, IEnumerable<string> genres, IEnumerable<string> artists, IEnumerable<string> albums)
         {

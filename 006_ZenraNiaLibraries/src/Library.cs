@@ -53,6 +53,8 @@ namespace ZenraNia.Libraries
             {
                 this.libraries = null;
             }
+
+            public IEnumerable<ILibrary> GetLibraries() => libraries;
         }
     }
 }

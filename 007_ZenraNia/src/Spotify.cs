@@ -12,6 +12,29 @@ namespace ZenraNia
         public static partial class Spotify
         {
             internal static FSharpMap<Tuple<string,string>, XElement> queryCache = new FSharpMap<Tuple<string, string>, XElement>(Enumerable.Empty<Tuple<Tuple<string, string>, XElement>>());
+            /// <summary>
+            /// The search service's address, from SPOTIFY_URL.
+            /// </summary>
+            internal static string ServiceUrl => Environment.GetEnvironmentVariable("SPOTIFY_URL") ?? "http://ws.spotify.com/search/1/";
+
+            /// <summary>
+            /// Searches items of the type (track, album, artist) for the query text and returns the
+            /// reply's root element; a reply is remembered, so the same search is asked once.
+            /// </summary>
+            internal static XElement Request(string type, string query)
+            {
+                var key = Tuple.Create(type, query);
+                var cached = MapModule.TryFind(key, queryCache);
+                if (cached != null) return cached.Value;
+                using (var web = new System.Net.WebClient())
+                {
+                    web.Encoding = System.Text.Encoding.UTF8;
+                    var reply = XDocument.Parse(web.DownloadString(ServiceUrl + type + "?q=" + Uri.EscapeDataString(query))).Root;
+                    queryCache = MapModule.Add(key, reply, queryCache);
+                    return reply;
+                }
+            }
+
             public static FSharpOption<IEnumerable<string>> GetTrack(string name, string artist, string album)
             {
                 try

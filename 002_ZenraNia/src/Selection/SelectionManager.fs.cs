@@ -56,6 +56,16 @@ namespace Selection
             [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
             public T current;
 
+            public SelectableItemSequence(ZenraNia.UI.LibrarySelectionManager<T> @this, FSharpFunc<T, bool> predicate, T item, IEnumerator<T> @enum, int stateIndex, T current)
+            {
+                this.@this = @this;
+                this.Predicate = predicate;
+                this.item = item;
+                this.@enum = @enum;
+                this.StateIndex = stateIndex;
+                this.current = current;
+            }
+
             public override int GenerateNext(ref IEnumerable<T> next)
             {
                 bool resume = true;

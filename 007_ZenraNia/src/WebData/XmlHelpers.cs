@@ -43,6 +43,37 @@ namespace ZenraNia.WebData
       }
     }
 
+    /// <summary>
+    /// The name in the element's namespace, so a namespaced reply is read with plain names.
+    /// </summary>
+    public static XName xname(string name, XElement x)
+    {
+      return x.Name.Namespace + name;
+    }
+
+    public static string GetElementValue(XElement x)
+    {
+      return x.Value;
+    }
+
+    public static string GetAttributeValue(string name, XElement x)
+    {
+      return x.Attribute(name).Value;
+    }
+
+    public static string GetSubElementValue(string name, XElement x)
+    {
+      return x.Element(xname(name, x)).Value;
+    }
+
+    /// <summary>
+    /// The children of the element the path leads to.
+    /// </summary>
+    public static IEnumerable<XElement> GetSubElements(FSharpList<string> path, XElement x)
+    {
+      return ListModule.Fold(FSharpFunc<XElement, FSharpFunc<string, XElement>>.FromConverter(acc => FSharpFunc<string, XElement>.FromConverter(elem => acc.Element(xname(elem, acc)))), x, path).Elements();
+    }
+
     public static bool AttributeHasValue(string attribute, string value, XElement x)
     {
       return GetAttributeValue(attribute, x) == value;

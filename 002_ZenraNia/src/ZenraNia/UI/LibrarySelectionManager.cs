@@ -65,6 +65,61 @@ namespace ZenraNia.UI
             }
         }
 
+        public void SetAvailable(IEnumerable<T> items)
+        {
+            availableItems = items;
+        }
+
+        /// <summary>
+        /// The sorted distinct keys of the available items.
+        /// </summary>
+        public FSharpList<string> GetAvailableItems()
+        {
+            return SetModule.ToList(SetModule.OfSeq(SeqModule.Map(extractFn, availableItems)));
+        }
+
+        public void SelectAll()
+        {
+            selectedItems = SetModule.OfSeq(SeqModule.Map(extractFn, availableItems));
+            Notify();
+        }
+
+        public void SelectNone()
+        {
+            selectedItems = SetModule.Empty<string>();
+            Notify();
+        }
+
+        public void Select(string key)
+        {
+            selectedItems = SetModule.Add(key, selectedItems);
+            Notify();
+        }
+
+        public void Deselect(string key)
+        {
+            selectedItems = SetModule.Remove(key, selectedItems);
+            Notify();
+        }
+
+        public bool IsItemSelected(string key)
+        {
+            return SetModule.Contains(key, selectedItems);
+        }
+
+        /// <summary>
+        /// True when the key of every available item is selected.
+        /// </summary>
+        public bool AreAllSelected()
+        {
+            return SeqModule.ForAll(FSharpFunc<T, bool>.FromConverter(v => IsItemSelected(extractFn.Invoke(v))), availableItems);
+        }
+
+        public void Subscribe(FSharpFunc<int, Unit> fn)
+        {
+            subscriptions = FSharpList<FSharpFunc<int, Unit>>.Cons(fn, subscriptions);
+        }
+
         public FSharpList<string> GetAvailableItemsWith(FSharpFunc<T, bool> fn)
         {
             // Replaces the previous selectable set. Building a set drops duplicate entries and

@@ -48,6 +48,30 @@ namespace ZenraNia.UI
         }
 
         /// <summary>
+        /// The Last.fm similar artists of the key's artist; empty when the lookup gives None.
+        /// </summary>
+        internal static FSharpList<string> GetSimilarArtistList<T1, S>(Tuple<string, T1> key, S score)
+        {
+            FSharpOption<IEnumerable<string>> similar = ZenraNia.WebData.LastFm.Artist.GetSimilarArtists(key.Item1);
+            return similar == null ? FSharpList<string>.Empty : SeqModule.ToList(similar.Value);
+        }
+
+        internal static IEnumerable<Tuple<string, int>> RecommendationsByPlaycount<T1>(IEnumerable<ITrack> tracks, LibrarySelectionManager<T1> selectionManager)
+        {
+            return GetRecommendations(selectionManager, Analytics.GetPlaycountsFromTracks(tracks, Levels.Level.Artist, false));
+        }
+
+        internal static IEnumerable<Tuple<string, int>> RecommendationsByDuration<T1>(IEnumerable<ITrack> tracks, LibrarySelectionManager<T1> selectionManager)
+        {
+            return GetRecommendations(selectionManager, Analytics.GetDurationsFromTracks(tracks, Levels.Level.Artist, false));
+        }
+
+        internal static IEnumerable<Tuple<string, int>> RecommendationsBySongCount<T1>(IEnumerable<ITrack> tracks, LibrarySelectionManager<T1> selectionManager)
+        {
+            return GetRecommendations(selectionManager, Analytics.GetSongCountsFromTracks(tracks, Levels.Level.Artist, false));
+        }
+
+        /// <summary>
         /// Returns the recommendations by playcount, duration and song count, in that order.
         /// </summary>
         public static Tuple<IEnumerable<Tuple<string, int>>, IEnumerable<Tuple<string, int>>, IEnumerable<Tuple<string, int>>> 
