@@ -22,6 +22,16 @@ namespace ZenraNia.UI
             set { uiContext = value; }
         }
 
+        internal static string GetSelectedLibraryName(Window window)
+        {
+            return (string)((System.Windows.Controls.ComboBox)XAML.FindControl("ComboLibraries", window)).SelectedItem;
+        }
+
+        internal static string GetDefaultLibrary()
+        {
+            return new ApplicationSettings().DefaultLibrary ?? "";
+        }
+
         internal static ILibrary GetMediaLibrary(Window window)
         {
             string name = GetSelectedLibraryName(window);

@@ -29,6 +29,10 @@ namespace ZenraNia.UI
         [global::System.Configuration.UserScopedSettingAttribute()]
         public string DefaultLibrary
         {
+            get
+            {
+                return GetItem("DefaultLibrary", "");
+            }
             set
             {
                 this["DefaultLibrary"] = value;
@@ -38,10 +42,25 @@ namespace ZenraNia.UI
         [global::System.Configuration.UserScopedSettingAttribute()]
         public bool UseSpotifyUris
         {
+            get
+            {
+                return GetItem("UseSpotifyUris", false);
+            }
             set
             {
                 this["UseSpotifyUris"] = value;
             }
+        }
+    }
+
+    public partial class ApplicationSettings
+    {
+        /// <summary>
+        /// The stored value of the setting, or the fallback when nothing is stored.
+        /// </summary>
+        internal T GetItem<T>(string name, T fallback)
+        {
+            return this[name] is T value ? value : fallback;
         }
     }
 
@@ -64,6 +83,9 @@ namespace ZenraNia.UI
         [STAThreadAttribute()]
         static void Startup()
         {
+            // Genre, artist, album and record label links open their pages through these loaders
+            Controllers.RegisterLoaders.Register();
+
             // Find any libraries that are available
             var available = ZenraNia.Libraries.Library.Libraries().Where(l =>
                 l.IsAvailable());

@@ -9,6 +9,8 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Reflection;
 using Microsoft.FSharp.Collections;
 using System.Runtime.CompilerServices;
+using System.Windows.Controls.DataVisualization.Charting;
+using System.Windows.Documents;
 
 // Getting rid of the ugly and repetative parts of realizing XAML
 namespace ZenraNia.UI
@@ -54,6 +56,62 @@ namespace ZenraNia.UI
             FSharpFunc<RoutedEventArgs, Unit> handler = fn.Invoke(parent);
             b.Click += (sender, e) => handler.Invoke(e);
             return parent;
+        }
+
+        // A page's content replaces whatever the panel held
+        static internal Panel SetPanelContents(Panel panel, FrameworkElement element)
+        {
+            panel.Children.Clear();
+            return AddPanelChild(panel, element);
+        }
+
+        static internal Panel SetPanelChildren<T>(Panel panel, FSharpList<T> children) where T : UIElement
+        {
+            panel.Children.Clear();
+            foreach (T child in children)
+                panel.Children.Add(child);
+            return panel;
+        }
+
+        static internal void SetIsChecked(string name, DependencyObject parent, bool value)
+        {
+            ((ToggleButton)FindControl(name, parent)).IsChecked = value;
+        }
+
+        static internal void SetControlContents<T>(string name, DependencyObject parent, T value)
+        {
+            ((ContentControl)FindControl(name, parent)).Content = value;
+        }
+
+        static internal void SetFlowDocument(string name, DependencyObject parent, FlowDocument document)
+        {
+            ((FlowDocumentScrollViewer)FindControl(name, parent)).Document = document;
+        }
+
+        static internal void CollapseUiElement(string name, DependencyObject parent)
+        {
+            ((UIElement)FindControl(name, parent)).Visibility = Visibility.Collapsed;
+        }
+
+        static internal void ShowUiElement(string name, DependencyObject parent)
+        {
+            ((UIElement)FindControl(name, parent)).Visibility = Visibility.Visible;
+        }
+
+        static internal void SetImageUrl(string name, DependencyObject parent, string url)
+        {
+            ((Image)FindControl(name, parent)).Source = (ImageSource)ImageSource.ConvertFromString(url);
+        }
+
+        // The style is looked up in the window's resources
+        static internal void SetElementStyle(string name, string styleKey, DependencyObject parent, Window window)
+        {
+            ((FrameworkElement)FindControl(name, parent)).Style = (Style)window.FindResource(styleKey);
+        }
+
+        static internal void SetPieChartItemSource<T>(FSharpList<T> results, PieSeries series)
+        {
+            series.ItemsSource = results;
         }
     }
 }

@@ -7,7 +7,7 @@ using System.Xml;
 
 namespace ZenraNia.UI
 {
-    internal static class XAML
+    public static partial class XAML
     {
         public static DependencyObject FindControl(string name, DependencyObject parent)
         {

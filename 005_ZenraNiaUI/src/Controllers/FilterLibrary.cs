@@ -8,7 +8,7 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using ZenraNia.Common;
-using ZenraNia.Common.Levels;
+using static ZenraNia.Common.Levels;
 
 
 namespace ZenraNia.UI.Controllers
@@ -153,7 +153,7 @@ namespace ZenraNia.UI.Controllers
             ApplicationState.ArtistSelectionManager.Subscribe(FSharpFunc<int, Unit>.FromConverter(_arg2 => {LoadOptions(filterLibrary, Level.Album); return null;}));
             ApplicationState.AlbumSelectionManager.Subscribe(FSharpFunc<int, Unit>.FromConverter(_arg3 => {LoadOptions(filterLibrary, Level.Track); return null;}));
 
-            Navigation.Navigate("EditLibrarySelection", filterLibrary, window);
+            ZenraNia.UI.Navigation.Navigate("EditLibrarySelection", filterLibrary, window);
         }
     }
 }

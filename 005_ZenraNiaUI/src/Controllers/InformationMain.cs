@@ -5,7 +5,7 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Core.CompilerServices;
-using ZenraNia.Common.Levels;
+using static ZenraNia.Common.Levels;
 using ZenraNia.Libraries;
 using ZenraNia.UI;
 
@@ -52,6 +52,29 @@ namespace ZenraNia.UI.Controllers
       // left-button release, and no handle to remove it is kept.
       CommonExtensions.AddToObservable<System.Windows.Input.MouseButtonEventArgs>((IObservable<System.Windows.Input.MouseButtonEventArgs>) RuntimeHelpers.CreateEvent<System.Windows.Input.MouseButtonEventHandler, System.Windows.Input.MouseButtonEventArgs>((FSharpFunc<System.Windows.Input.MouseButtonEventHandler, Unit>) new InformationMain.AddMouseUpHandler(label), (FSharpFunc<System.Windows.Input.MouseButtonEventHandler, Unit>) new InformationMain.RemoveMouseUpHandler(label), (FSharpFunc<FSharpFunc<object, FSharpFunc<System.Windows.Input.MouseButtonEventArgs, Unit>>, System.Windows.Input.MouseButtonEventHandler>) new InformationMain.CreateMouseUpHandler()), FSharpFunc<Window, string>.InvokeFast<FSharpFunc<System.Windows.Input.MouseButtonEventArgs, Unit>>(loadInformation, window, name));
       return label1;
+    }
+
+    /// <summary>
+    /// The "your library" page: the selected library's genres and artists, each name opening its
+    /// page.
+    /// </summary>
+    internal static void Load(Window window)
+    {
+      Grid page = (Grid) XAML.LoadXaml("InformationMain.xaml");
+      ILibrary lib = ApplicationState.GetMediaLibrary(window);
+      XAML.SetPanelChildren<Label>((Panel) XAML.FindControl("StackGenres", page), ListModule.Map<string, Label>(new InformationMain.CreateSelectorClosure(window, Level.Genre), ListModule.Sort(ListModule.OfSeq(lib.GetGenres()))));
+      XAML.SetPanelChildren<Label>((Panel) XAML.FindControl("StackArtists", page), ListModule.Map<string, Label>(new InformationMain.CreateSelectorClosure(window, Level.Artist), ListModule.Sort(ListModule.OfSeq(lib.GetArtists(FSharpList<string>.Empty)))));
+      ZenraNia.UI.Navigation.Navigate("InformationMain", page, window);
+    }
+
+    internal static void LoadGenre(Window window, string name, System.Windows.Input.MouseButtonEventArgs e)
+    {
+      ZenraNia.UI.Navigation.Loader.Genre.Invoke(window).Invoke(name);
+    }
+
+    internal static void LoadArtist(Window window, string name, System.Windows.Input.MouseButtonEventArgs e)
+    {
+      ZenraNia.UI.Navigation.Loader.Artist.Invoke(window).Invoke(name);
     }
 
     [Serializable]
@@ -191,6 +214,11 @@ namespace ZenraNia.UI.Controllers
       {
         this.window = window;
         this.level = level;
+      }
+
+      public override Label Invoke(string name)
+      {
+        return InformationMain.CreateSelector(this.window, this.level, name);
       }
     }
   }

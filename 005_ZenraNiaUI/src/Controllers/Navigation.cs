@@ -35,6 +35,11 @@ namespace ZenraNia.UI.Controllers
                 Navigation.SetMediaLibraries(window);
         }
 
+        internal static void ButtonHelpClick(Window window, RoutedEventArgs args)
+        {
+            About.ShowWindow(window);
+        }
+
         // Wraps a click handler so that it can be attached to a button of a window
         internal static FSharpFunc<Window, FSharpFunc<RoutedEventArgs, Unit>> ClickHandler
         (
@@ -76,6 +81,47 @@ namespace ZenraNia.UI.Controllers
 {
     public static partial class Navigation
     {
+        // Shows the page at the head of the history and drops it from there
+        internal static void ButtonBackClick(Window window, RoutedEventArgs args)
+        {
+            var history = ZenraNia.UI.Navigation.history;
+            if (history.IsEmpty)
+                return;
+            XAML.SetPanelContents((Grid)XAML.FindControl("ContentPane", window), history.Head.Item2);
+            ZenraNia.UI.Navigation.history = history.Tail;
+            ZenraNia.UI.Navigation.SetBackState(window);
+        }
+
+        internal static void ButtonHomeClick(Window window, RoutedEventArgs args)
+        {
+            Home.Load(window);
+        }
+
+        internal static void ButtonStatisticsClick(Window window, RoutedEventArgs args)
+        {
+            StatisticsMain.Load(window);
+        }
+
+        internal static void ButtonInformationClick(Window window, RoutedEventArgs args)
+        {
+            InformationMain.Load(window);
+        }
+
+        internal static void ButtonUserClick(Window window, RoutedEventArgs args)
+        {
+            User.Load(window);
+        }
+
+        internal static void ButtonEditLibrarySelectionClick(Window window, RoutedEventArgs args)
+        {
+            FilterLibrary.Load(window);
+        }
+
+        internal static void ButtonRankingsClick(Window window, RoutedEventArgs args)
+        {
+            Rankings.Load(window);
+        }
+
         // Fills top-left corner label in Main Window
         internal static void UpdateLabelContentAsync<T>
         (

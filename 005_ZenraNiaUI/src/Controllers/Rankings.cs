@@ -43,7 +43,7 @@ namespace ZenraNia.UI.Controllers
             };
 
 
-            eventTarget.MouseLeftButtonUp += (sender, e) => Navigation.Loader.LoadAlbumPage.Invoke(window).Invoke(artist).Invoke(album);
+            eventTarget.MouseLeftButtonUp += (sender, e) => ZenraNia.UI.Navigation.Loader.Album.Invoke(window).Invoke(artist).Invoke(album);
 
             return eventTarget;
         }
@@ -73,6 +73,16 @@ namespace ZenraNia.UI.Controllers
                 return CreateSingleLabel(window, k3, v, fn);
             }
         }     
+
+        /// <summary>
+        /// The top ten of the library over the genres, artists and albums the user selected.
+        /// </summary>
+        internal static FSharpList<Tuple<RankingsKey, b>> GetTop<a, b>(a lib,
+            FSharpFunc<a, FSharpFunc<FSharpList<String>, FSharpFunc<FSharpList<String>, FSharpFunc<FSharpList<String>, FSharpFunc<int, FSharpList<Tuple<RankingsKey, b>>>>>>> fn)
+        {
+            return fn.Invoke(lib).Invoke(ApplicationState.GenreSelectionManager.GetQueryItems()).Invoke(ApplicationState.ArtistSelectionManager.GetQueryItems())
+                .Invoke(ApplicationState.AlbumSelectionManager.GetQueryItems()).Invoke(10);
+        }
 
         internal static FSharpAsync<Unit> LoadItems<a, b>(Window window, String panelName, FrameworkElement page, a lib,
             FSharpFunc<a, FSharpFunc<FSharpList<String>, FSharpFunc<FSharpList<String>, FSharpFunc<FSharpList<String>, FSharpFunc<int, FSharpList<Tuple<RankingsKey, b>>>>>>> fn, FSharpFunc<Window, FSharpFunc<String, Unit>> clickFn)
@@ -119,13 +129,13 @@ namespace ZenraNia.UI.Controllers
             
             // The three lists start independently and finish in any order; each fills only its own
             // named panel.
-            FSharpAsync.Start(LoadItems(window, "TopGenres", page, lib, RankBy(LibraryRankings.Genre), Navigation.Loader.Pl3), null);
-            FSharpAsync.Start(LoadItems(window, "TopArtists", page, lib, RankBy(LibraryRankings.Artist), Navigation.Loader.PlAlbumsByArtist), null);
-            FSharpAsync.Start(LoadItems(window, "TopAlbums", page, lib, RankBy(LibraryRankings.Album), Navigation.Loader.Pl3), null);
+            FSharpAsync.Start(LoadItems(window, "TopGenres", page, lib, RankBy(LibraryRankings.Genre), ZenraNia.UI.Navigation.Loader.Genre), null);
+            FSharpAsync.Start(LoadItems(window, "TopArtists", page, lib, RankBy(LibraryRankings.Artist), ZenraNia.UI.Navigation.Loader.Artist), null);
+            FSharpAsync.Start(LoadItems(window, "TopAlbums", page, lib, RankBy(LibraryRankings.Album), ZenraNia.UI.Navigation.Loader.Genre), null);
 
             // Navigation happens at once, so the page shows before the lists arrive and panels
             // fill in as each ranking completes.
-            Navigation.Navigate("Rankings", page, window);
+            ZenraNia.UI.Navigation.Navigate("Rankings", page, window);
         }
     }
 }

@@ -36,7 +36,7 @@ namespace ZenraNia.UI.Controllers
 
             // The navigation key combines the library, the statistic and the level, so each
             // combination is a separate navigation entry.
-            Navigation.Navigate("chart:" + libraryName + ":" + key + ":" + Levels.LevelAsString(level), page, window);
+            ZenraNia.UI.Navigation.Navigate("chart:" + libraryName + ":" + key + ":" + Levels.LevelAsString(level), page, window);
 
             chart.Title = title + " by " + Levels.LevelAsString(level);
             chart.LegendTitle = Levels.LevelAsString(level);
@@ -66,7 +66,7 @@ namespace ZenraNia.UI.Controllers
             var lib = ApplicationState.GetMediaLibrary(window);
             var level = GetStatisticsLevel(panel);
 
-            Navigation.Navigate("chart:" + libraryName + ":" + key + ":" + Levels.LevelAsString(level), page, window);
+            ZenraNia.UI.Navigation.Navigate("chart:" + libraryName + ":" + key + ":" + Levels.LevelAsString(level), page, window);
 
             chart.Title = title + " by " + Levels.LevelAsString(level);
             chart.LegendTitle = Levels.LevelAsString(level);
@@ -75,6 +75,33 @@ namespace ZenraNia.UI.Controllers
             FSharpAsync<Unit> async = builder.Delay<Unit>(new StatisticsMain.LoadChartWork<a, b, c>(shouldAverage,
                 fn, page, chart, lib, level, builder));
             FSharpAsync.Start(async, null);
+        }
+
+        /// <summary>
+        /// The Level held in the Tag of the selected statistics level.
+        /// </summary>
+        internal static Level GetStatisticsLevel(Grid panel)
+        {
+            return (Level)((ComboBoxItem)((ComboBox)XAML.FindControl("ComboStatisticsLevels", panel)).SelectedItem).Tag;
+        }
+
+        /// <summary>
+        /// Applies the query to the library, level and averaging, then to the selected genres,
+        /// artists and albums.
+        /// </summary>
+        internal static R GetResults<T1, T2, T3, R>(FSharpFunc<T1, FSharpFunc<T2, FSharpFunc<T3, FSharpFunc<FSharpList<string>, FSharpFunc<FSharpList<string>, FSharpFunc<FSharpList<string>, R>>>>>> fn,
+            T1 lib, T2 level, T3 shouldAverage)
+        {
+            return fn.Invoke(lib).Invoke(level).Invoke(shouldAverage).Invoke(ApplicationState.GenreSelectionManager.GetQueryItems())
+                .Invoke(ApplicationState.ArtistSelectionManager.GetQueryItems()).Invoke(ApplicationState.AlbumSelectionManager.GetQueryItems());
+        }
+
+        /// <summary>
+        /// One series definition for the key, its counts (category, count) the items.
+        /// </summary>
+        internal static void AddSeriesDefinition<T>(StackedColumnSeries series, T key, IEnumerable counts)
+        {
+            series.SeriesDefinitions.Add(new SeriesDefinition { Title = key, ItemsSource = counts, IndependentValuePath = "Item1", DependentValuePath = "Item2" });
         }
 
         internal static void ButtonTotalDurationsClick(Grid panel, Window window, RoutedEventArgs _arg35)
@@ -125,7 +152,7 @@ namespace ZenraNia.UI.Controllers
         {
             Grid page = (Grid)XAML.LoadXaml("StatisticsMain.xaml");
 
-            Navigation.Navigate("StatisticsMain", page, window);
+            ZenraNia.UI.Navigation.Navigate("StatisticsMain", page, window);
 
             var comboStatisticsLevels = (ComboBox)XAML.FindControl("ComboStatisticsLevels", page);
             // Each item's Tag carries the Level value that is read later. Content is only the text

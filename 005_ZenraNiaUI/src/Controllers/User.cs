@@ -25,7 +25,7 @@ namespace ZenraNia.UI.Controllers
       label.ToolTip = ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<int,string>, Unit, string, string, int>("Based on %d of your top artists")).Invoke(count);
       // The handler captures window and name, so each label opens its own artist's page in the
       // same window.
-      label.MouseLeftButtonUp += (sender, args) => FSharpFunc<Window, string>.InvokeFast<Unit>(Navigation.Loader.nl, window, name);
+      label.MouseLeftButtonUp += (sender, args) => FSharpFunc<Window, string>.InvokeFast<Unit>(ZenraNia.UI.Navigation.Loader.Artist, window, name);
       return label;
     }
     
@@ -59,7 +59,7 @@ namespace ZenraNia.UI.Controllers
       // Start returns at once; Navigate below shows the page with empty panels, which fill in when
       // the work finishes.
       FSharpAsync.Start(work, null);
-      Navigation.Navigate("User", XAMLfile, window);
+      ZenraNia.UI.Navigation.Navigate("User", XAMLfile, window);
     }
     
   }

@@ -96,7 +96,7 @@ namespace ZenraNia.UI.Controllers.Information
             {
                 // The labels are materialised into a list so the same instances that were added to
                 // the panel are the ones greyed later.
-                FSharpList<Label> trackLabels = SeqModule.ToList(tracks.Value.Select(title => new Label { Content = title }));
+                FSharpList<System.Windows.Controls.Label> trackLabels = SeqModule.ToList(tracks.Value.Select(title => new System.Windows.Controls.Label { Content = title }));
                 XAML.SetPanelChildren((StackPanel)XAML.FindControl("StackTracks", page), trackLabels);
                 ILibrary library = ApplicationState.GetMediaLibrary(window);
 
@@ -109,7 +109,7 @@ namespace ZenraNia.UI.Controllers.Information
 
                     return OnUiThread(builder, () =>
                     {
-                        foreach (Label label in trackLabels)
+                        foreach (System.Windows.Controls.Label label in trackLabels)
                         {
                             // Greying is a case-insensitive substring match: a title counts as
                             // owned when any local track's title contains it, so "Intro" also
@@ -165,8 +165,8 @@ namespace ZenraNia.UI.Controllers.Information
             XAML.SetControlContents("AlbumName", page, album);
             XAML.SetControlContents("ArtistName", page, artist);
 
-            Label artistNameLabel = (Label)XAML.FindControl("ArtistName", page);
-            artistNameLabel.MouseLeftButtonUp += (sender, e) => FSharpFunc<Window, string>.InvokeFast(Navigation.Loader.nl, window, artist);
+            System.Windows.Controls.Label artistNameLabel = (System.Windows.Controls.Label)XAML.FindControl("ArtistName", page);
+            artistNameLabel.MouseLeftButtonUp += (sender, e) => FSharpFunc<Window, string>.InvokeFast(ZenraNia.UI.Navigation.Loader.Artist, window, artist);
 
             // The two workflows are started independently with no cancellation, so they may finish
             // in either order and keep running after navigating away.
@@ -178,7 +178,7 @@ namespace ZenraNia.UI.Controllers.Information
 
             // The key combines artist and album, so the same album title by different artists gets
             // separate entries.
-            Navigation.Navigate("album:" + artist + ":" + album, page, window);
+            ZenraNia.UI.Navigation.Navigate("album:" + artist + ":" + album, page, window);
         }
     }
 }

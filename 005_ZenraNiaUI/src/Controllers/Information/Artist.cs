@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.HtmlToXamlConvertor;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
@@ -25,38 +24,38 @@ namespace ZenraNia.UI.Controllers.Information
 			return FSharpFunc<Unit, FSharpAsync<Unit>>.FromConverter(unit => body());
 		}
 
-		internal static Label CreateLabelLabel(Window window, string name)
+		internal static System.Windows.Controls.Label CreateLabelLabel(Window window, string name)
 		{
-			var label = new Label 
+			var label = new System.Windows.Controls.Label 
 			{
 				Content = name
 			};
 
-			label.MouseLeftButtonUp += (sender, e) => FSharpFunc<Window, string>.InvokeFast<Unit>(Navigation.Loader.LoadLabel, window, name);
+			label.MouseLeftButtonUp += (sender, e) => FSharpFunc<Window, string>.InvokeFast<Unit>(ZenraNia.UI.Navigation.Loader.Label, window, name);
 
 			return label; 
 		}
 
-		internal static Label CreateArtistLabel(Window window, string artistName)
+		internal static System.Windows.Controls.Label CreateArtistLabel(Window window, string artistName)
 		{
-			var label = new Label 
+			var label = new System.Windows.Controls.Label 
 			{
 				Content = artistName
 			};
 
-			label.MouseLeftButtonUp += (sender, e) => FSharpFunc<Window, string>.InvokeFast<Unit>(Navigation.Loader.LoadArtist, window, artistName);
+			label.MouseLeftButtonUp += (sender, e) => FSharpFunc<Window, string>.InvokeFast<Unit>(ZenraNia.UI.Navigation.Loader.Artist, window, artistName);
 
 			return label; 
 		}
 
-		internal static Label CreateAlbumLabel(Window window, string artistName, string albumName)
+		internal static System.Windows.Controls.Label CreateAlbumLabel(Window window, string artistName, string albumName)
 		{
-			var label = new Label 
+			var label = new System.Windows.Controls.Label 
 			{
 				Content = albumName
 			};
 
-			label.MouseLeftButtonUp += (sender, e) => FSharpFunc<Window, string>.InvokeFast<string, Unit>(Navigation.Loader.LoadAlbum, window, artistName, albumName);
+			label.MouseLeftButtonUp += (sender, e) => FSharpFunc<Window, string>.InvokeFast<string, Unit>(ZenraNia.UI.Navigation.Loader.Album, window, artistName, albumName);
 
 			return label; 
 		}
@@ -115,11 +114,11 @@ namespace ZenraNia.UI.Controllers.Information
 						var similarArtists = similarArtistsTmp.Value;
 						loadSimilarArtists = builder.Bind(FSharpAsync.SwitchToContext(ApplicationState.UiContext), AsyncStep(() => 
 						{
-							var panel = XAML.SetPanelChildren<Label>(
+							var panel = XAML.SetPanelChildren<System.Windows.Controls.Label>(
 								(Panel)XAML.FindControl("StackSimilarArtists", page), 
 								SeqModule.ToList(
 									SeqModule.Map(
-										FSharpFunc<string, Label>.FromConverter(f => CreateArtistLabel(window, f)), 
+										FSharpFunc<string, System.Windows.Controls.Label>.FromConverter(f => CreateArtistLabel(window, f)), 
 										similarArtists)));
 
 							return builder.Bind(FSharpAsync.SwitchToThreadPool(),
@@ -172,11 +171,11 @@ namespace ZenraNia.UI.Controllers.Information
 
 								return builder.Bind(FSharpAsync.SwitchToContext(ApplicationState.UiContext), AsyncStep(() => 
 								{
-									var panel = XAML.SetPanelChildren<Label>(
+									var panel = XAML.SetPanelChildren<System.Windows.Controls.Label>(
 										(Panel)XAML.FindControl("AllAlbums", page), 
 										SeqModule.ToList(
 											SeqModule.Map(
-												FSharpFunc<Tuple<string, string>, Label>.FromConverter(album => CreateAlbumLabel(window, artistName, album.Item1)), 
+												FSharpFunc<Tuple<string, string>, System.Windows.Controls.Label>.FromConverter(album => CreateAlbumLabel(window, artistName, album.Item1)), 
 												albums)));
 
 									return builder.Zero();
@@ -202,11 +201,11 @@ namespace ZenraNia.UI.Controllers.Information
 
 				return builder.Bind(FSharpAsync.SwitchToContext(ApplicationState.UiContext), AsyncStep(() => 
 				{
-					XAML.SetPanelChildren<Label>(
+					XAML.SetPanelChildren<System.Windows.Controls.Label>(
 						(Panel)XAML.FindControl("OwnedAlbums", page), 
 						SeqModule.ToList(
 							SeqModule.Map(
-								FSharpFunc<string, Label>.FromConverter(albumName => CreateAlbumLabel(window, artistName, albumName)), 
+								FSharpFunc<string, System.Windows.Controls.Label>.FromConverter(albumName => CreateAlbumLabel(window, artistName, albumName)), 
 								ownedAlbumLabels)));
 
 					return builder.Zero();
@@ -217,7 +216,7 @@ namespace ZenraNia.UI.Controllers.Information
 		/// <summary>
 		/// Either wires the link to open the found URI, or relabels and restyles it as unavailable.
 		/// </summary>
-		internal static FSharpAsync<Unit> LoadSpotify(Window window, Label spotifyLink, string artistName)
+		internal static FSharpAsync<Unit> LoadSpotify(Window window, System.Windows.Controls.Label spotifyLink, string artistName)
 		{
 			var builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
 			return builder.Delay(AsyncStep(() => 
@@ -327,9 +326,9 @@ namespace ZenraNia.UI.Controllers.Information
 						return builder.Bind(FSharpAsync.SwitchToContext(ApplicationState.UiContext), AsyncStep(() => 
 						{
 							var stack = (StackPanel)XAML.FindControl("StackRecordLabels", page);
-							var labels = XAML.SetPanelChildren<Label>(stack, SeqModule.ToList(
+							var labels = XAML.SetPanelChildren<System.Windows.Controls.Label>(stack, SeqModule.ToList(
 								SeqModule.Map(
-									FSharpFunc<string, Label>.FromConverter(name => CreateLabelLabel(window, name)), 
+									FSharpFunc<string, System.Windows.Controls.Label>.FromConverter(name => CreateLabelLabel(window, name)), 
 									recordLabels)));
 
 							return builder.Zero();
@@ -350,10 +349,10 @@ namespace ZenraNia.UI.Controllers.Information
 			// away and will still update this page object.
 			FSharpAsync.Start(Controllers.Information.Artist.LoadLastFm(window, page, artistName), (FSharpOption<System.Threading.CancellationToken>)null);
 			FSharpAsync.Start(Controllers.Information.Artist.LoadOwnedAlbums(window, page, ApplicationState.GetMediaLibrary(window), artistName), (FSharpOption<System.Threading.CancellationToken>)null);
-			FSharpAsync.Start(Controllers.Information.Artist.LoadSpotify(window, (Label)XAML.FindControl("SpotifyLink", page), artistName), (FSharpOption<System.Threading.CancellationToken>)null);
+			FSharpAsync.Start(Controllers.Information.Artist.LoadSpotify(window, (System.Windows.Controls.Label)XAML.FindControl("SpotifyLink", page), artistName), (FSharpOption<System.Threading.CancellationToken>)null);
 			FSharpAsync.Start(Controllers.Information.Artist.LoadMusicBrainz(window, page, artistName), (FSharpOption<System.Threading.CancellationToken>)null);
 
-			Navigation.Navigate("ArtistInformation:" + artistName, 
+			ZenraNia.UI.Navigation.Navigate("ArtistInformation:" + artistName, 
 				page, window);
 		}
 	}

@@ -21,13 +21,13 @@ namespace ZenraNia.UI.Controllers.Information
     /// are captured per label, so every label navigates to its own artist.
     /// </summary>
     [CompilationArgumentCounts(new int[] { 1, 1 })]
-    internal static Label CreateArtistLabel(Window window, string name)
+    internal static System.Windows.Controls.Label CreateArtistLabel(Window window, string name)
     {
-      Label label1;
-      Label label2 = new Label();
+      System.Windows.Controls.Label label1;
+      System.Windows.Controls.Label label2 = new System.Windows.Controls.Label();
       label2.Content = (object) name;
       label1 = label2;
-      Label label = label1;
+      System.Windows.Controls.Label label = label1;
       IEvent<System.Windows.Input.MouseButtonEventHandler, System.Windows.Input.MouseButtonEventArgs> onClick = RuntimeHelpers.CreateEvent<System.Windows.Input.MouseButtonEventHandler, System.Windows.Input.MouseButtonEventArgs>((FSharpFunc<System.Windows.Input.MouseButtonEventHandler, Unit>) new Genre.AddMouseUpHandler(label), (FSharpFunc<System.Windows.Input.MouseButtonEventHandler, Unit>) new Genre.RemoveMouseUpHandler(label), (FSharpFunc<FSharpFunc<object, FSharpFunc<System.Windows.Input.MouseButtonEventArgs, Unit>>, System.Windows.Input.MouseButtonEventHandler>) new Genre.CreateMouseUpHandler());
       Window window1 = window;
       string b = name;
@@ -76,14 +76,19 @@ namespace ZenraNia.UI.Controllers.Information
       FSharpAsync.Start(Genre.LoadOwnedArtists(window, page, ApplicationState.GetMediaLibrary(window), genre), (FSharpOption<CancellationToken>) null);
       FSharpAsync.Start(Genre.LoadFreebaseArtists(window, page, genre), (FSharpOption<CancellationToken>) null);
       // The navigation key includes the genre name, so each genre gets a distinct entry.
-      Navigation.Navigate("GenreInformation:" + genre, (UIElement) page, window);
+      ZenraNia.UI.Navigation.Navigate("GenreInformation:" + genre, (FrameworkElement) page, window);
+    }
+
+    internal static void ShowArtistInfo<T>(Window window, string artistName, T e)
+    {
+      ZenraNia.UI.Navigation.Loader.Artist.Invoke(window).Invoke(artistName);
     }
 
     internal class AddMouseUpHandler : FSharpFunc<System.Windows.Input.MouseButtonEventHandler, Unit>
     {
-      public Label eventTarget;
+      public System.Windows.Controls.Label eventTarget;
 
-      internal AddMouseUpHandler(Label eventTarget)
+      internal AddMouseUpHandler(System.Windows.Controls.Label eventTarget)
       {
         this.eventTarget = eventTarget;
       }
@@ -97,9 +102,9 @@ namespace ZenraNia.UI.Controllers.Information
 
     internal class RemoveMouseUpHandler : FSharpFunc<System.Windows.Input.MouseButtonEventHandler, Unit>
     {
-      public Label eventTarget;
+      public System.Windows.Controls.Label eventTarget;
 
-      internal RemoveMouseUpHandler(Label eventTarget)
+      internal RemoveMouseUpHandler(System.Windows.Controls.Label eventTarget)
       {
         this.eventTarget = eventTarget;
       }
@@ -213,7 +218,7 @@ namespace ZenraNia.UI.Controllers.Information
       }
     }
 
-    internal class CreateOwnedArtistLabel : FSharpFunc<string, Label>
+    internal class CreateOwnedArtistLabel : FSharpFunc<string, System.Windows.Controls.Label>
     {
       public Window window;
 
@@ -222,7 +227,7 @@ namespace ZenraNia.UI.Controllers.Information
         this.window = window;
       }
 
-      public override Label Invoke(string name)
+      public override System.Windows.Controls.Label Invoke(string name)
       {
         return Genre.CreateArtistLabel(this.window, name);
       }
@@ -253,7 +258,7 @@ namespace ZenraNia.UI.Controllers.Information
         Panel panel2;
         IEnumerable<string> source = this.artists;
         Window window = this.window;
-        panel2 = XAML.SetPanelChildren<Label>(panel1, SeqModule.ToList<Label>(SeqModule.Map<string, Label>((FSharpFunc<string, Label>) new Genre.CreateOwnedArtistLabel(window), source)));
+        panel2 = XAML.SetPanelChildren<System.Windows.Controls.Label>(panel1, SeqModule.ToList<System.Windows.Controls.Label>(SeqModule.Map<string, System.Windows.Controls.Label>((FSharpFunc<string, System.Windows.Controls.Label>) new Genre.CreateOwnedArtistLabel(window), source)));
         return this.builder.Zero();
       }
     }
@@ -302,7 +307,7 @@ namespace ZenraNia.UI.Controllers.Information
       }
     }
 
-    internal class CreateOtherArtistLabel : FSharpFunc<string, Label>
+    internal class CreateOtherArtistLabel : FSharpFunc<string, System.Windows.Controls.Label>
     {
       public Window window;
 
@@ -311,7 +316,7 @@ namespace ZenraNia.UI.Controllers.Information
         this.window = window;
       }
 
-      public override Label Invoke(string name)
+      public override System.Windows.Controls.Label Invoke(string name)
       {
         return Genre.CreateArtistLabel(this.window, name);
       }
@@ -341,7 +346,7 @@ namespace ZenraNia.UI.Controllers.Information
         Panel panel2;
         IEnumerable<string> source = this.artists;
         Window window = this.window;
-        panel2 = XAML.SetPanelChildren<Label>(panel1, SeqModule.ToList<Label>(SeqModule.Map<string, Label>((FSharpFunc<string, Label>) new Genre.CreateOtherArtistLabel(window), source)));
+        panel2 = XAML.SetPanelChildren<System.Windows.Controls.Label>(panel1, SeqModule.ToList<System.Windows.Controls.Label>(SeqModule.Map<string, System.Windows.Controls.Label>((FSharpFunc<string, System.Windows.Controls.Label>) new Genre.CreateOtherArtistLabel(window), source)));
         return this.builder.Zero();
       }
     }

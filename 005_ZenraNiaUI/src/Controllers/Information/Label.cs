@@ -15,6 +15,7 @@ namespace ZenraNia.UI.Controllers.Information
   using System.Windows.Input;
   using ZenraNia.Common;
   using ZenraNia.WebData;
+  using Freebase = ZenraNia.WebData.Freebase;
   using Microsoft.FSharp.Core;
   using Microsoft.FSharp.Control;
   using Microsoft.FSharp.Collections;
@@ -26,7 +27,7 @@ namespace ZenraNia.UI.Controllers.Information
       System.Windows.Controls.Label label = new System.Windows.Controls.Label() { Content = name };
 
       label.MouseLeftButtonUp += (object sender, MouseButtonEventArgs e) => 
-        FSharpFunc<Window, string>.InvokeFast(Navigation.Loader.Value, window, name);
+        FSharpFunc<Window, string>.InvokeFast(ZenraNia.UI.Navigation.Loader.Artist, window, name);
 
       return label;
     }
@@ -84,7 +85,7 @@ namespace ZenraNia.UI.Controllers.Information
       // Started before navigating, so the page is shown at once and fills in as each lookup
       // completes.
       FSharpAsync.Start(LoadInfo(window, content, name), null);
-      Navigation.Navigate("Information:Label:"+name, content, window);
+      ZenraNia.UI.Navigation.Navigate("Information:Label:"+name, content, window);
     }
   }
 }
