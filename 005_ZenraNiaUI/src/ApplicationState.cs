@@ -29,7 +29,7 @@ namespace ZenraNia.UI
 
         internal static string GetDefaultLibrary()
         {
-            return new ApplicationSettings().DefaultLibrary ?? "";
+            return new ApplicationSettings().DefaultLibrary;
         }
 
         internal static ILibrary GetMediaLibrary(Window window)

@@ -11,6 +11,14 @@ namespace ZenraNia.UI
     [Serializable]
     public partial class ApplicationSettings : System.Configuration.ApplicationSettingsBase
     {
+        /// <summary>
+        /// The stored value of the setting, or the fallback when nothing is stored.
+        /// </summary>
+        internal T GetItem<T>(string name, T fallback)
+        {
+            return this[name] is T value ? value : fallback;
+        }
+
         [System.Configuration.UserScopedSetting()]
         public string[] DisabledLibraries
         {
@@ -50,17 +58,6 @@ namespace ZenraNia.UI
             {
                 this["UseSpotifyUris"] = value;
             }
-        }
-    }
-
-    public partial class ApplicationSettings
-    {
-        /// <summary>
-        /// The stored value of the setting, or the fallback when nothing is stored.
-        /// </summary>
-        internal T GetItem<T>(string name, T fallback)
-        {
-            return this[name] is T value ? value : fallback;
         }
     }
 

@@ -26,8 +26,6 @@ namespace ZenraNia.Libraries
 
             public static RankingsKey NewPair(Tuple<string, string> item) => new Pair(item);
 
-            public bool IsSingle => this is Single;
-
             public bool IsPair => this is Pair;
 
             public bool IsNone => this is NoneKey;
