@@ -47,8 +47,8 @@ namespace ZenraNia.UI
         }
 
         /// <summary>
-        /// Each manager gets a key function; genres key by themselves, artists by artist and genre,
-        /// albums by album name only.
+        /// Each manager gets a key function; genres key by themselves, artists by the artist of their
+        /// (artist, genre) pair, albums by album name only.
         /// </summary>
         private static readonly LibrarySelectionManager<string> genreSelectionManager =
             new LibrarySelectionManager<string>(FSharpFunc<string, string>.FromConverter(v => Util.Identity(v)));

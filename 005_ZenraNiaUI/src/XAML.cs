@@ -19,7 +19,7 @@ namespace ZenraNia.UI
         public static DependencyObject LoadXaml(string path)
         {
             // The path is relative to the current working directory; a missing file throws.
-            using (System.IO.FileStream fs = new System.IO.FileStream(path, System.IO.FileMode.Open))
+            using (System.IO.FileStream fs = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
             {
                 using (XmlReader xr = XmlReader.Create(fs))
                 {
