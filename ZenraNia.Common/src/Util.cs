@@ -64,11 +64,8 @@ namespace ZenraNia.Common
         /// or below gives an empty sequence.
         /// </summary>
         [CompilationArgumentCounts(new int[] { 1, 1 })]
-        public static IEnumerable<T> tryTake<T>(int n, IEnumerable<T> _arg1)
+        public static IEnumerable<T> tryTake<T>(int n, IEnumerable<T> xs)
         {
-
-            var xs = _arg1;
-
             // The source is tested before n, so even a call with n <= 0 enumerates the source
             // once.
             var matchValue = EmptyOrCons(xs);

@@ -171,7 +171,7 @@ namespace ZenraNia.Libraries
             => GetSongCountsFromTracks(lib.GetTracks(genres, artists, albums), level, shouldAverage);
 
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1 })]
-        public static IEnumerable<Tuple<string, int>> GetYears<a>(ILibrary lib, ZenraNia.Common.Levels.Level level, a _arg1, IEnumerable<string> genres, IEnumerable<string> artists, IEnumerable<string> albums)
+        public static IEnumerable<Tuple<string, int>> GetYears<a>(ILibrary lib, ZenraNia.Common.Levels.Level level, a shouldAverage, IEnumerable<string> genres, IEnumerable<string> artists, IEnumerable<string> albums)
         {
             FSharpFunc<ITrack, int> extractFieldFn = FSharpFunc<ITrack, int>.FromConverter((ITrack track) => track.Year);
             return Microsoft.FSharp.Collections.SeqModule.Filter(FSharpFunc<Tuple<string, int>, bool>.FromConverter((Tuple<string, int> tupledArg) =>

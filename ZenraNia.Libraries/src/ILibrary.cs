@@ -15,16 +15,16 @@ namespace ZenraNia.Libraries
     {
         string GetName();
         IEnumerable<string> GetGenres();
-        IEnumerable<string> GetArtists(IEnumerable<string> p0);
+        IEnumerable<string> GetArtists(IEnumerable<string> genres);
 
         [CompilationArgumentCounts(new int[] { 1, 1 })]
-        IEnumerable<string> GetAlbums(IEnumerable<string> p0, IEnumerable<string> p1);
+        IEnumerable<string> GetAlbums(IEnumerable<string> genres, IEnumerable<string> artists);
 
         /// <summary>
         /// Filter lists are passed in genre, artist, album order, matching the call in GetYears.
         /// </summary>
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
-        IEnumerable<ITrack> GetTracks(IEnumerable<string> p0, IEnumerable<string> p1, IEnumerable<string> p2);
+        IEnumerable<ITrack> GetTracks(IEnumerable<string> genres, IEnumerable<string> artists, IEnumerable<string> albums);
         /// <summary>
         /// Lets a caller tell whether the source can be used.
         /// </summary>

@@ -17,7 +17,7 @@ namespace ZenraNia.UI.Controllers
       // must find both names.
       ListModule.Iterate(FSharpFunc<string, Unit>.FromConverter(name => {
         var link = (Hyperlink)XAML.FindControl(name, aboutWindow);
-        link.Click += (sender, _arg1) => {
+        link.Click += (sender, args) => {
           System.Diagnostics.Process.Start(link.NavigateUri.AbsoluteUri);
         };
         return null;

@@ -149,9 +149,9 @@ namespace ZenraNia.UI.Controllers
             // Each manager's change notification reloads the levels below it: a Genre change
             // rebuilds artists and albums, an Artist change rebuilds albums, and an Album change
             // rebuilds no list, only the select-all states.
-            ApplicationState.GenreSelectionManager.Subscribe(FSharpFunc<int, Unit>.FromConverter(_arg1 => {LoadOptions(filterLibrary, Level.Artist); return null;}));
-            ApplicationState.ArtistSelectionManager.Subscribe(FSharpFunc<int, Unit>.FromConverter(_arg2 => {LoadOptions(filterLibrary, Level.Album); return null;}));
-            ApplicationState.AlbumSelectionManager.Subscribe(FSharpFunc<int, Unit>.FromConverter(_arg3 => {LoadOptions(filterLibrary, Level.Track); return null;}));
+            ApplicationState.GenreSelectionManager.Subscribe(FSharpFunc<int, Unit>.FromConverter(count => {LoadOptions(filterLibrary, Level.Artist); return null;}));
+            ApplicationState.ArtistSelectionManager.Subscribe(FSharpFunc<int, Unit>.FromConverter(count => {LoadOptions(filterLibrary, Level.Album); return null;}));
+            ApplicationState.AlbumSelectionManager.Subscribe(FSharpFunc<int, Unit>.FromConverter(count => {LoadOptions(filterLibrary, Level.Track); return null;}));
 
             ZenraNia.UI.Navigation.Navigate("EditLibrarySelection", filterLibrary, window);
         }

@@ -104,42 +104,42 @@ namespace ZenraNia.UI.Controllers
             series.SeriesDefinitions.Add(new SeriesDefinition { Title = key, ItemsSource = counts, IndependentValuePath = "Item1", DependentValuePath = "Item2" });
         }
 
-        internal static void ButtonTotalDurationsClick(Grid panel, Window window, RoutedEventArgs _arg35)
+        internal static void ButtonTotalDurationsClick(Grid panel, Window window, RoutedEventArgs args)
         {
             LoadChart<IEnumerable<Tuple<Tuple<string, string>, double>>, Tuple<string, string>, double>(
                 window, panel, "Total Durations", "totalDurations", false,
                 new StatisticsMain.TotalDurationsQuery());
         }
 
-        internal static void ButtonAverageDurationsClick(Grid panel, Window window, RoutedEventArgs _arg36)
+        internal static void ButtonAverageDurationsClick(Grid panel, Window window, RoutedEventArgs args)
         {
             LoadChart<IEnumerable<Tuple<Tuple<string, string>, double>>, Tuple<string, string>, double>(
                 window, panel, "Average Durations", "averageDurations", true,
                 new StatisticsMain.AverageDurationsQuery());
         }
 
-        internal static void ButtonTotalPlaycountsClick(Grid panel, Window window, RoutedEventArgs _arg37)
+        internal static void ButtonTotalPlaycountsClick(Grid panel, Window window, RoutedEventArgs args)
         {
             LoadChart<IEnumerable<Tuple<Tuple<string, string>, double>>, Tuple<string, string>, double>(
                 window, panel, "Total Playcounts", "totalPlaycounts", false,
                 new StatisticsMain.TotalPlaycountsQuery());
         }
 
-        internal static void ButtonAveragePlaycountsClick(Grid panel, Window window, RoutedEventArgs _arg38)
+        internal static void ButtonAveragePlaycountsClick(Grid panel, Window window, RoutedEventArgs args)
         {
             LoadChart<IEnumerable<Tuple<Tuple<string, string>, double>>, Tuple<string, string>, double>(
                 window, panel, "Average Playcounts", "averagePlaycounts", true,
                 new StatisticsMain.AveragePlaycountsQuery());
         }
 
-        internal static void ButtonTotalSongCountsClick(Grid panel, Window window, RoutedEventArgs _arg39)
+        internal static void ButtonTotalSongCountsClick(Grid panel, Window window, RoutedEventArgs args)
         {
             LoadChart<IEnumerable<Tuple<Tuple<string, string>, double>>, Tuple<string, string>, double>(
                 window, panel, "Total Song Counts", "totalSongcounts", false,
                 new StatisticsMain.SongCountsQuery());
         }
 
-        internal static void ButtonYearClick(Grid panel, Window window, RoutedEventArgs _arg40)
+        internal static void ButtonYearClick(Grid panel, Window window, RoutedEventArgs args)
         {
             // This is the only statistic drawn as stacked columns. It is grouped by level key,
             // with release years as the stacked categories.
@@ -346,7 +346,7 @@ namespace ZenraNia.UI.Controllers
                 this.actualResults = actualResults;
             }
 
-            public override FSharpAsync<Unit> Invoke(Unit _arg33)
+            public override FSharpAsync<Unit> Invoke(Unit unitVar)
             {
                 // All groups are added as definitions of a single stacked series. The series is
                 // attached to the chart only after every definition is in place.
@@ -447,7 +447,7 @@ namespace ZenraNia.UI.Controllers
                 this.results = results;
             }
 
-            public override FSharpAsync<Unit> Invoke(Unit _arg34)
+            public override FSharpAsync<Unit> Invoke(Unit unitVar)
             {
                 // The chart page is expected to contain a PieSeries named ChartSeries. If that
                 // control is missing, the cast here fails.

@@ -1,15 +1,15 @@
 using System.Windows;
 using System.Windows.Media;
 
-namespace d.m.UI
+namespace ZenraNia.UI.StartupCode
 {
   internal static class XAML
   {
     /// <summary>
     /// One converter instance, created once and shared by every caller.
     /// </summary>
-    internal static readonly ImageSourceConverter nr = new ImageSourceConverter();
+    internal static readonly ImageSourceConverter ImageSource = new ImageSourceConverter();
 
-    internal static int ns;
+    internal static int init;
   }
 }
