@@ -59,7 +59,7 @@ namespace ZenraNia.Libraries
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1 })]
         internal static IEnumerable<Tuple<Tuple<string, string>, double>> GetResults(IEnumerable<ITrack> tracks, ZenraNia.Common.Levels.Level level, bool shouldAverage, bool shouldDropZeros, FSharpFunc<ITrack, double> extractFieldFn)
         {
-            IEnumerable<Tuple<Tuple<string, string>, double>> f = Microsoft.FSharp.Collections.SeqModule.Map(FSharpFunc<ITrack, Tuple<Tuple<string, string>, double>>.FromConverter((ITrack t) =>
+            IEnumerable<Tuple<Tuple<string, string>, double>> rows = Microsoft.FSharp.Collections.SeqModule.Map(FSharpFunc<ITrack, Tuple<Tuple<string, string>, double>>.FromConverter((ITrack t) =>
             {
                 Tuple<string, string> k;
                 // Tag 1 is artist, 2 is album and 3 is song title. Any other tag keys by genre.
@@ -86,23 +86,23 @@ namespace ZenraNia.Libraries
 
             // The filter keeps only values strictly above 0.0, so negative values are dropped
             // along with zeros. The public entry points below all pass false.
-            IEnumerable<Tuple<Tuple<string, string>, double>> filteredFn = shouldDropZeros ?
+            IEnumerable<Tuple<Tuple<string, string>, double>> filteredRows = shouldDropZeros ?
                  Microsoft.FSharp.Collections.SeqModule.Filter(FSharpFunc<Tuple<Tuple<string, string>, double>, bool>.FromConverter((Tuple<Tuple<string, string>, double> tupledArg) =>
                  {
                      Tuple<string, string> t = tupledArg.Item1;
                      double v = tupledArg.Item2;
                      return v > 0.0;
-                 }), f) : f;
+                 }), rows) : rows;
 
             // At song level every row is returned as is, with no grouping. Two tracks with the
             // same title stay separate rows, and shouldAverage has no effect.
             switch (level.Tag)
             {
                 case 3:
-                    return filteredFn;
+                    return filteredRows;
             }
 
-            return ProcessResults(shouldAverage, filteredFn);
+            return ProcessResults(shouldAverage, filteredRows);
         }
 
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
@@ -176,10 +176,10 @@ namespace ZenraNia.Libraries
             FSharpFunc<ITrack, int> extractFieldFn = FSharpFunc<ITrack, int>.FromConverter((ITrack track) => track.Year);
             return Microsoft.FSharp.Collections.SeqModule.Filter(FSharpFunc<Tuple<string, int>, bool>.FromConverter((Tuple<string, int> tupledArg) =>
             {
-                string y = tupledArg.Item1;
-                int k = tupledArg.Item2;
+                string key = tupledArg.Item1;
+                int year = tupledArg.Item2;
                 // Tracks whose Year is 0 or negative are left out of the result.
-                return k > 0;
+                return year > 0;
             }), Microsoft.FSharp.Collections.SeqModule.Map(FSharpFunc<ITrack, Tuple<string, int>>.FromConverter((ITrack t) =>
             {
                 switch (level.Tag)

@@ -26,12 +26,12 @@ namespace ZenraNia.UI.Controllers
             RoutedEventArgs args
         )
         {
-            var optionsDown = Options.ShowWindow(window);
+            var dialogResult = Options.ShowWindow(window);
 
             // If the options window exits with
             // 'OK' and not 'cancel', update
             // the media library combo box
-            if (optionsDown.Value)
+            if (dialogResult.Value)
                 Navigation.SetMediaLibraries(window);
         }
 
@@ -134,7 +134,7 @@ namespace ZenraNia.UI.Controllers
             // ApplicationState.UiContext, so that context must be stored before this runs.
             var builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
 
-            var x =
+            var work =
                 builder
                     .Delay
                         (
@@ -160,7 +160,7 @@ namespace ZenraNia.UI.Controllers
 
             // Fire and forget with the default cancellation token. This returns before the label
             // is updated.
-            FSharpAsync.Start(x, null);
+            FSharpAsync.Start(work, null);
         }
 
         // Add behavior to all navigation buttons

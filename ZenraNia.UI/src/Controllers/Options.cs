@@ -31,12 +31,12 @@ namespace ZenraNia.UI.Controllers
             }
             else
             {
-                ApplicationSettings as1 = new ApplicationSettings();
-                as1.DisabledLibraries = disabled;
-                as1.DefaultLibrary = (string)def.SelectedItem;
+                ApplicationSettings settings = new ApplicationSettings();
+                settings.DisabledLibraries = disabled;
+                settings.DefaultLibrary = (string)def.SelectedItem;
                 // The checkbox asks for web links, so it is stored inverted as the URI setting.
-                as1.UseSpotifyUris = !(http.IsChecked ?? false);
-                as1.Save();
+                settings.UseSpotifyUris = !(http.IsChecked ?? false);
+                settings.Save();
                 // Setting DialogResult is what makes ShowDialog in ShowWindow return true.
                 w.DialogResult = Util.nullable(true);
                 w.Close();

@@ -20,7 +20,7 @@ namespace ZenraNia.UI.Controllers
         internal static TextBlock CreateSingleLabel<a, b>(a window, string k, b v, FSharpFunc<a, FSharpFunc<string, Unit>> fn)
         {
 
-            TextBlock eventTarget = new TextBlock()
+            TextBlock label = new TextBlock()
             {
                 Text = k,
                 TextWrapping = TextWrapping.Wrap
@@ -28,38 +28,36 @@ namespace ZenraNia.UI.Controllers
 
             // The click passes the displayed key text to the navigation function; the ranking
             // value v is not shown.
-            eventTarget.MouseLeftButtonUp += (sender, e) => fn.Invoke(window).Invoke(k);
-            return eventTarget;
+            label.MouseLeftButtonUp += (sender, e) => fn.Invoke(window).Invoke(k);
+            return label;
         }
 
         internal static TextBlock CreateAlbumLabel<a>(Window window, string artist, string album, a v)
         {
 
             // The label reads album first, e.g. "Abbey Road by The Beatles".
-            TextBlock eventTarget = new TextBlock()
+            TextBlock label = new TextBlock()
             {
                 Text = String.Format("{0} by {1}", album, artist),
                 TextWrapping = TextWrapping.Wrap                
             };
 
 
-            eventTarget.MouseLeftButtonUp += (sender, e) => ZenraNia.UI.Navigation.Loader.Album.Invoke(window).Invoke(artist).Invoke(album);
+            label.MouseLeftButtonUp += (sender, e) => ZenraNia.UI.Navigation.Loader.Album.Invoke(window).Invoke(artist).Invoke(album);
 
-            return eventTarget;
+            return label;
         }
 
-        internal static TextBlock CreateLabel<a,b>(a window, RankingsKey k, b v, FSharpFunc<a, FSharpFunc<String, Unit>> fn) where a : Window
+        internal static TextBlock CreateLabel<a,b>(a window, RankingsKey key, b v, FSharpFunc<a, FSharpFunc<String, Unit>> fn) where a : Window
         {
-            var key = k;
-
             // Pair keys always become album labels that open the album page directly, so clickFn
             // is not used for them.
             if (key.IsPair)
             {
-                var k1 = ((RankingsKey.Pair)key).Item.Item1;
-                var k2 = ((RankingsKey.Pair)key).Item.Item2;
+                var artist = ((RankingsKey.Pair)key).Item.Item1;
+                var album = ((RankingsKey.Pair)key).Item.Item2;
 
-                return CreateAlbumLabel(window, k1, k2, v);
+                return CreateAlbumLabel(window, artist, album, v);
             }
             else if (key.IsNone)
             {
@@ -69,8 +67,8 @@ namespace ZenraNia.UI.Controllers
             }
             else
             {            
-                var k3 = ((RankingsKey.Single) key).Item;
-                return CreateSingleLabel(window, k3, v, fn);
+                var name = ((RankingsKey.Single) key).Item;
+                return CreateSingleLabel(window, name, v, fn);
             }
         }     
 

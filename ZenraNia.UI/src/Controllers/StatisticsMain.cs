@@ -201,9 +201,9 @@ namespace ZenraNia.UI.Controllers
 
             public override c Invoke(Tuple<b, c> tupledArg)
             {
-                b artist = tupledArg.Item1;
-                c song = tupledArg.Item2;
-                return Util.GetValue(artist, song);
+                b key = tupledArg.Item1;
+                c category = tupledArg.Item2;
+                return Util.GetValue(key, category);
             }
         }
 
@@ -214,9 +214,9 @@ namespace ZenraNia.UI.Controllers
 
             public override c Invoke(Tuple<b, c> tupledArg)
             {
-                b artist = tupledArg.Item1;
-                c song = tupledArg.Item2;
-                return Util.GetValue(artist, song);
+                b key = tupledArg.Item1;
+                c category = tupledArg.Item2;
+                return Util.GetValue(key, category);
             }
         }
 
@@ -277,18 +277,18 @@ namespace ZenraNia.UI.Controllers
 
             public override Tuple<b, FSharpList<Tuple<c, int>>> Invoke(Tuple<b, IEnumerable<Tuple<b, c>>> tupledArg)
             {
-                b artist = tupledArg.Item1;
-                IEnumerable<Tuple<b, c>> songCount = tupledArg.Item2;
+                b key = tupledArg.Item1;
+                IEnumerable<Tuple<b, c>> rows = tupledArg.Item2;
                 // The counts are cached so the lookup below does not enumerate CountBy again for
                 // every category.
                 IEnumerable<Tuple<c, int>> counts = SeqModule.Cache<Tuple<c, int>>(SeqModule.CountBy<Tuple<b, c>, c>(
-                    new StatisticsMain.CountCategorySelector<c, b>(), songCount));
+                    new StatisticsMain.CountCategorySelector<c, b>(), rows));
                 // Mapping over the shared category list, rather than over the counts, fixes the
                 // order and length of each row. For example, categories ["1999","2001"] with
                 // counts {1999:2} give [(1999,2),(2001,0)].
                 FSharpList<Tuple<c, int>> categoryCounts = SeqModule.ToList<Tuple<c, int>>(SeqModule.Map<c, Tuple<c, int>>(
                     new StatisticsMain.CategoryCountLookup<c>(counts), categories));
-                return Tuple.Create<b, FSharpList<Tuple<c, int>>>(artist, categoryCounts);
+                return Tuple.Create<b, FSharpList<Tuple<c, int>>>(key, categoryCounts);
             }
         }
 
@@ -302,9 +302,9 @@ namespace ZenraNia.UI.Controllers
 
             public override b Invoke(Tuple<b, c> tupledArg)
             {
-                b artist = tupledArg.Item1;
-                c song = tupledArg.Item2;
-                return Util.GetKey(artist, song);
+                b key = tupledArg.Item1;
+                c category = tupledArg.Item2;
+                return Util.GetKey(key, category);
             }
         }
 

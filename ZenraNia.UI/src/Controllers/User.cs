@@ -31,10 +31,10 @@ namespace ZenraNia.UI.Controllers
     
     public static void Load(Window window)
     {
-      Grid XAMLfile = (Grid)XAML.LoadXaml("User.xaml");
-      StackPanel playcountPanel = (StackPanel)XAML.FindControl("PlaycountRecommendations", XAMLfile);
-      StackPanel durationPanel = (StackPanel)XAML.FindControl("DurationRecommendations", XAMLfile);
-      StackPanel songcountPanel = (StackPanel)XAML.FindControl("SongcountRecommendations", XAMLfile);
+      Grid page = (Grid)XAML.LoadXaml("User.xaml");
+      StackPanel playcountPanel = (StackPanel)XAML.FindControl("PlaycountRecommendations", page);
+      StackPanel durationPanel = (StackPanel)XAML.FindControl("DurationRecommendations", page);
+      StackPanel songcountPanel = (StackPanel)XAML.FindControl("SongcountRecommendations", page);
       ILibrary lib = ApplicationState.GetMediaLibrary(window);
       FSharpAsyncBuilder builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
       FSharpAsync<Unit> work = builder.Delay(FSharpFunc<Unit, FSharpAsync<Unit>>.FromConverter(unitVar =>
@@ -59,7 +59,7 @@ namespace ZenraNia.UI.Controllers
       // Start returns at once; Navigate below shows the page with empty panels, which fill in when
       // the work finishes.
       FSharpAsync.Start(work, null);
-      ZenraNia.UI.Navigation.Navigate("User", XAMLfile, window);
+      ZenraNia.UI.Navigation.Navigate("User", page, window);
     }
     
   }

@@ -42,7 +42,7 @@ namespace ZenraNia
                     // The search text joins name, artist and album with spaces, and the results
                     // are then narrowed by exact artist and album name; an empty artist or album
                     // skips that check.
-                    var lq = from e in (XmlHelpers.GetElements(FSharpList<string>.Cons("track", FSharpList<string>.Empty),
+                    var links = from e in (XmlHelpers.GetElements(FSharpList<string>.Cons("track", FSharpList<string>.Empty),
                                                      Request("track", name + " " + artist + " " + album)))
                              let artistMatches = (artist == "" || XmlHelpers.GetElementValue(
                                                   XmlHelpers.GetElement(FSharpList<string>.Cons("artist", FSharpList<string>.Cons("name", FSharpList<string>.Empty)), e)) == artist)
@@ -52,7 +52,7 @@ namespace ZenraNia
                              select XmlHelpers.GetAttributeValue("href", e);
                     // The artist and album filters run only when the caller enumerates the result,
                     // so an empty sequence still comes back as Some.
-                    return FSharpOption<IEnumerable<string>>.Some(lq);
+                    return FSharpOption<IEnumerable<string>>.Some(links);
                 }
                 catch (Exception e)
                 {
@@ -65,7 +65,7 @@ namespace ZenraNia
             {
                 try
                 {
-                    var lq = from e in (XmlHelpers.GetElements(FSharpList<string>.Cons("album", FSharpList<string>.Empty),
+                    var links = from e in (XmlHelpers.GetElements(FSharpList<string>.Cons("album", FSharpList<string>.Empty),
                                                          Request("album", name)))
                              where (artist == "" || XmlHelpers.GetElementValue(
                                                   XmlHelpers.GetElement(FSharpList<string>.Cons("artist", FSharpList<string>.Cons("name", FSharpList<string>.Empty)), e)) == artist)
@@ -74,9 +74,9 @@ namespace ZenraNia
                              select XmlHelpers.GetAttributeValue("href", e);
                     // Count() runs the whole query here, so only a non-empty match gives Some; no
                     // match and failure both give None.
-                    if (lq.Count() > 0)
+                    if (links.Count() > 0)
                     {
-                        return FSharpOption<IEnumerable<string>>.Some(lq);
+                        return FSharpOption<IEnumerable<string>>.Some(links);
                     }
                     else
                     {
