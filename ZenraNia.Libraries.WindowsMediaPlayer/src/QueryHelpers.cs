@@ -60,7 +60,7 @@ namespace ZenraNia.Libraries.WindowsMediaPlayer
         internal static FSharpList<FSharpList<FSharpList<string>>> BuildTripleCondition(string firstAttribute, IEnumerable<string> firstValues, string secondAttribute, IEnumerable<string> secondValues, string thirdAttribute, IEnumerable<string> thirdValues)
         {
             // Yields one list per first value, each holding all combinations for that value.
-            var i = Microsoft.FSharp.Collections.ListModule.Map(
+            var combinationsByFirstValue = Microsoft.FSharp.Collections.ListModule.Map(
             FuncConvert.ToFSharpFunc((string v1) =>
             {
                 var inner = Microsoft.FSharp.Collections.ListModule.Map(
@@ -73,9 +73,8 @@ namespace ZenraNia.Libraries.WindowsMediaPlayer
                 return ListModule.Concat(inner);
             }),
             Microsoft.FSharp.Collections.ListModule.OfSeq<string>(firstValues));
-            Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Collections.FSharpList<string>>>> q = i;
             // Flattens across first values, keeping first-value order, then second, then third.
-            return ListModule.Concat(q);
+            return ListModule.Concat(combinationsByFirstValue);
         }
     }
 }

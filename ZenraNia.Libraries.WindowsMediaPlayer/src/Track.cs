@@ -49,8 +49,7 @@ namespace ZenraNia.Libraries.WindowsMediaPlayer
 
 				// A missing or non-numeric year falls back to 0 rather than throwing.
 				try {
-					string w = track.getItemInfo("WM/Year");
-					year = int.Parse(w);
+					year = int.Parse(track.getItemInfo("WM/Year"));
 				} catch (FormatException e) {
 					year = 0;
 				}

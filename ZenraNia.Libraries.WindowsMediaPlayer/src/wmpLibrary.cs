@@ -32,7 +32,7 @@ namespace ZenraNia.Libraries.WindowsMediaPlayer
 
 			QueryHelpers.AddParameters(q, parameters);
 
-			WMPLib.IWMPStringCollection sc = ((WMPLib.IWMPMediaCollection2)lib.mediaCollection).getStringCollectionByQuery(attribute, q, "Audio", "", false);
+			WMPLib.IWMPStringCollection sc = mediaCollection.getStringCollectionByQuery(attribute, q, "Audio", "", false);
 
 			// The collection's count is read once before the loop, and whitespace-only values are
 			// skipped; kept values are returned untrimmed.
@@ -64,7 +64,7 @@ namespace ZenraNia.Libraries.WindowsMediaPlayer
 			// Availability is tested by creating a player; any exception means the library can't
 			// be used.
 			try {
-				WMPLib.WindowsMediaPlayerClass player = new WMPLib.WindowsMediaPlayerClass();
+				new WMPLib.WindowsMediaPlayerClass();
 				return true;
 			} catch (Exception ex) {
 				return false;
@@ -77,19 +77,16 @@ namespace ZenraNia.Libraries.WindowsMediaPlayer
 
 			Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Collections.FSharpList<string>>> qParams;
 
-			{
-				var withTmp = new Tuple<System.Collections.Generic.IEnumerable<string>, System.Collections.Generic.IEnumerable<string>>(genres, artists);
-				// Genre alone, genre with artist, or artist alone; when both are blank an Artist
-				// condition is still built.
-				if (!ZenraNia.Common.Util.isBlanks(withTmp.Item1).IsChoice1Of2) {
-					if (ZenraNia.Common.Util.isBlanks(withTmp.Item2).IsChoice1Of2) {
-						qParams = QueryHelpers.BuildCondition("Genre", genres);
-					} else {
-						qParams = QueryHelpers.BuildDoubleCondition("Genre", genres, "Artist", artists);
-					}
+			// Genre alone, genre with artist, or artist alone; when both are blank an Artist
+			// condition is still built.
+			if (!ZenraNia.Common.Util.isBlanks(genres).IsChoice1Of2) {
+				if (ZenraNia.Common.Util.isBlanks(artists).IsChoice1Of2) {
+					qParams = QueryHelpers.BuildCondition("Genre", genres);
 				} else {
-					qParams = QueryHelpers.BuildCondition("Artist", artists);
+					qParams = QueryHelpers.BuildDoubleCondition("Genre", genres, "Artist", artists);
 				}
+			} else {
+				qParams = QueryHelpers.BuildCondition("Artist", artists);
 			}
 
 			return StringList("Album", qParams);
@@ -101,29 +98,26 @@ namespace ZenraNia.Libraries.WindowsMediaPlayer
 
 			Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Collections.FSharpList<Microsoft.FSharp.Collections.FSharpList<string>>> qParams;
 
-			{
-				var withTmp = new Tuple<System.Collections.Generic.IEnumerable<string>, System.Collections.Generic.IEnumerable<string>, System.Collections.Generic.IEnumerable<string>>(genres, artists, albums);
-				// Branches on which filters are blank; each non-blank filter list becomes a
-				// condition, and the all-blank case still gets an Album condition.
-				if (ZenraNia.Common.Util.isBlanks(withTmp.Item1).IsChoice1Of2) {
-					if (ZenraNia.Common.Util.isBlanks(withTmp.Item2).IsChoice1Of2) {
-						qParams = QueryHelpers.BuildCondition("Album", albums);
-					} else if (ZenraNia.Common.Util.isBlanks(withTmp.Item3).IsChoice1Of2) {
-						qParams = QueryHelpers.BuildCondition("Artist", artists);
-					} else {
-						qParams = QueryHelpers.BuildDoubleCondition("Artist", artists, "Album", albums);
-					}
-				} else if (ZenraNia.Common.Util.isBlanks(withTmp.Item2).IsChoice1Of2) {
-					if (ZenraNia.Common.Util.isBlanks(withTmp.Item3).IsChoice1Of2) {
-						qParams = QueryHelpers.BuildCondition("Genre", genres);
-					} else {
-						qParams = QueryHelpers.BuildDoubleCondition("Genre", genres, "Album", albums);
-					}
-				} else if (ZenraNia.Common.Util.isBlanks(withTmp.Item3).IsChoice1Of2) {
-					qParams = QueryHelpers.BuildDoubleCondition("Genre", genres, "Artist", artists);
+			// Branches on which filters are blank; each non-blank filter list becomes a
+			// condition, and the all-blank case still gets an Album condition.
+			if (ZenraNia.Common.Util.isBlanks(genres).IsChoice1Of2) {
+				if (ZenraNia.Common.Util.isBlanks(artists).IsChoice1Of2) {
+					qParams = QueryHelpers.BuildCondition("Album", albums);
+				} else if (ZenraNia.Common.Util.isBlanks(albums).IsChoice1Of2) {
+					qParams = QueryHelpers.BuildCondition("Artist", artists);
 				} else {
-					qParams = QueryHelpers.BuildTripleCondition("Genre", genres, "Artist", artists, "Album", albums);
+					qParams = QueryHelpers.BuildDoubleCondition("Artist", artists, "Album", albums);
 				}
+			} else if (ZenraNia.Common.Util.isBlanks(artists).IsChoice1Of2) {
+				if (ZenraNia.Common.Util.isBlanks(albums).IsChoice1Of2) {
+					qParams = QueryHelpers.BuildCondition("Genre", genres);
+				} else {
+					qParams = QueryHelpers.BuildDoubleCondition("Genre", genres, "Album", albums);
+				}
+			} else if (ZenraNia.Common.Util.isBlanks(albums).IsChoice1Of2) {
+				qParams = QueryHelpers.BuildDoubleCondition("Genre", genres, "Artist", artists);
+			} else {
+				qParams = QueryHelpers.BuildTripleCondition("Genre", genres, "Artist", artists, "Album", albums);
 			}
 
 			WMPLib.IWMPMediaCollection2 mediaCollection = (WMPLib.IWMPMediaCollection2)lib.mediaCollection;
@@ -132,7 +126,7 @@ namespace ZenraNia.Libraries.WindowsMediaPlayer
 			QueryHelpers.AddParameters(q, qParams);
 
 			// The results are restricted to the "Audio" media type.
-			WMPLib.IWMPPlaylist playlist = ((WMPLib.IWMPMediaCollection2)lib.mediaCollection).getPlaylistByQuery(q, "Audio", "", false);
+			WMPLib.IWMPPlaylist playlist = mediaCollection.getPlaylistByQuery(q, "Audio", "", false);
 
 			for (int i = 0, loopTo = playlist.count - 1; i <= loopTo; i++) {
 				// Tracks missing an artist, album or title (blank after trimming) are skipped.

@@ -17,9 +17,7 @@ namespace ZenraNia.Libraries.iTunes
 
             // Choice1Of2 is the empty case; any other input is matched by exact, case-sensitive
             // string equality.
-            var w = Util.EmptyOrCons(genres);
-
-            if (w.IsChoice1Of2)
+            if (Util.EmptyOrCons(genres).IsChoice1Of2)
             {
                 return true;
             }
@@ -34,9 +32,7 @@ namespace ZenraNia.Libraries.iTunes
         {
             var artist = ActivePatterns.Artist(track);
 
-            var w = Util.EmptyOrCons(artists);
-
-            if (w.IsChoice1Of2)
+            if (Util.EmptyOrCons(artists).IsChoice1Of2)
             {
                 return true;
             }
@@ -51,9 +47,7 @@ namespace ZenraNia.Libraries.iTunes
         {
             var album = ActivePatterns.Album(track);
 
-            var w = Util.EmptyOrCons(albums);
-
-            if (w.IsChoice1Of2)
+            if (Util.EmptyOrCons(albums).IsChoice1Of2)
             {
                 return true;
             }

@@ -35,12 +35,10 @@ namespace ZenraNia.Libraries.iTunes
                 // Player track indexes start at 1, so the range runs 1 to Count. ToList fixes the
                 // snapshot, so later library changes are not seen until a new instance.
                 this.tracks =
-                    (from i in
-                         (from i in Enumerable.Range(1, this.lib.LibraryPlaylist.Tracks.Count)
-                          let t = this.lib.LibraryPlaylist.Tracks[i]
-                          where IsAudio(t)
-                          select new Track(t) as ITrack)
-                     select i)
+                    (from i in Enumerable.Range(1, this.lib.LibraryPlaylist.Tracks.Count)
+                     let t = this.lib.LibraryPlaylist.Tracks[i]
+                     where IsAudio(t)
+                     select new Track(t))
                     .ToList();
             }
         }

@@ -25,7 +25,7 @@ namespace ZenraNia.UI.Controllers
       ListModule.OfArray(new string[] { "LaunchWebsite", "LaunchOnlineHelp" }));
       // Setting the owner keeps the modal dialog tied to the calling window.
       aboutWindow.Owner = w;
-      var result = aboutWindow.ShowDialog();
+      aboutWindow.ShowDialog();
     }
   }
 }

@@ -28,30 +28,27 @@ namespace ZenraNia.UI.Controllers
       {
         case 0:
         {
-          loadInformation = (FSharpFunc<Window, FSharpFunc<string, FSharpFunc<System.Windows.Input.MouseButtonEventArgs, Unit>>>) new InformationMain.LoadGenreClick();
+          loadInformation = new InformationMain.LoadGenreClick();
           break;
         }
         case 1:
         {
-          loadInformation = (FSharpFunc<Window, FSharpFunc<string, FSharpFunc<System.Windows.Input.MouseButtonEventArgs, Unit>>>) new InformationMain.LoadArtistClick();
+          loadInformation = new InformationMain.LoadArtistClick();
           break;
         }
         default:
         {
-          loadInformation = (FSharpFunc<Window, FSharpFunc<string, FSharpFunc<System.Windows.Input.MouseButtonEventArgs, Unit>>>) new InformationMain.IgnoreClick();
+          loadInformation = new InformationMain.IgnoreClick();
           break;
         }
       }
-      Label label1;
-      Label label2 = new Label();
-      label2.Content = (object) name;
-      label1 = label2;
-      Label label = label1;
+      Label label = new Label();
+      label.Content = name;
       // InvokeFast applies window and name up front, so each label gets its own handler bound to
       // its own name. The subscription is attached to MouseLeftButtonUp, so it fires on
       // left-button release, and no handle to remove it is kept.
-      CommonExtensions.AddToObservable<System.Windows.Input.MouseButtonEventArgs>((IObservable<System.Windows.Input.MouseButtonEventArgs>) RuntimeHelpers.CreateEvent<System.Windows.Input.MouseButtonEventHandler, System.Windows.Input.MouseButtonEventArgs>((FSharpFunc<System.Windows.Input.MouseButtonEventHandler, Unit>) new InformationMain.AddMouseUpHandler(label), (FSharpFunc<System.Windows.Input.MouseButtonEventHandler, Unit>) new InformationMain.RemoveMouseUpHandler(label), (FSharpFunc<FSharpFunc<object, FSharpFunc<System.Windows.Input.MouseButtonEventArgs, Unit>>, System.Windows.Input.MouseButtonEventHandler>) new InformationMain.CreateMouseUpHandler()), FSharpFunc<Window, string>.InvokeFast<FSharpFunc<System.Windows.Input.MouseButtonEventArgs, Unit>>(loadInformation, window, name));
-      return label1;
+      CommonExtensions.AddToObservable<System.Windows.Input.MouseButtonEventArgs>(RuntimeHelpers.CreateEvent<System.Windows.Input.MouseButtonEventHandler, System.Windows.Input.MouseButtonEventArgs>(new InformationMain.AddMouseUpHandler(label), new InformationMain.RemoveMouseUpHandler(label), new InformationMain.CreateMouseUpHandler()), FSharpFunc<Window, string>.InvokeFast<FSharpFunc<System.Windows.Input.MouseButtonEventArgs, Unit>>(loadInformation, window, name));
+      return label;
     }
 
     /// <summary>
@@ -92,7 +89,7 @@ namespace ZenraNia.UI.Controllers
       {
         InformationMain.LoadGenre(window, name, e);
         // F# unit is represented as null, so returning null here is the normal "no value" result.
-        return (Unit) null;
+        return null;
       }
     }
 
@@ -106,7 +103,7 @@ namespace ZenraNia.UI.Controllers
       public override Unit Invoke(Window window, string name, System.Windows.Input.MouseButtonEventArgs e)
       {
         InformationMain.LoadArtist(window, name, e);
-        return (Unit) null;
+        return null;
       }
     }
 
@@ -123,7 +120,7 @@ namespace ZenraNia.UI.Controllers
       /// </summary>
       public override Unit Invoke(Window window, string name, System.Windows.Input.MouseButtonEventArgs e)
       {
-        return (Unit) null;
+        return null;
       }
     }
 
@@ -143,7 +140,7 @@ namespace ZenraNia.UI.Controllers
       public override Unit Invoke(System.Windows.Input.MouseButtonEventHandler eventDelegate)
       {
         this.eventTarget.MouseLeftButtonUp += eventDelegate;
-        return (Unit) null;
+        return null;
       }
     }
 
@@ -163,7 +160,7 @@ namespace ZenraNia.UI.Controllers
       public override Unit Invoke(System.Windows.Input.MouseButtonEventHandler eventDelegate)
       {
         this.eventTarget.MouseLeftButtonUp -= eventDelegate;
-        return (Unit) null;
+        return null;
       }
     }
 

@@ -12,7 +12,6 @@ using ZenraNia.UI.Controllers;
 using ZenraNia.UI.Controllers.Information;
 using ZenraNia.WebData;
 
-using FSharpList = Microsoft.FSharp.Collections.FSharpList<System.Windows.Documents.Block>;
 using FSharpOption = Microsoft.FSharp.Core.FSharpOption<string>;
 
 namespace ZenraNia.UI.Controllers
@@ -206,7 +205,7 @@ namespace ZenraNia.UI.Controllers
             );
 
             // Add handlers that will update labels
-            ((ApplicationState.GenreSelectionManager) as LibrarySelectionManager<string>)
+            ApplicationState.GenreSelectionManager
                 .Subscribe(FSharpFunc<int, Unit>.FromConverter(x =>
                 {
                     // Each subscription receives the new count and routes the label update through
@@ -214,7 +213,7 @@ namespace ZenraNia.UI.Controllers
                     // own thread.
                     UpdateLabelContentAsync
                     (
-                        window as FrameworkElement,
+                        window,
                         "LabelGenreCount",
                         x
                     );
@@ -222,12 +221,12 @@ namespace ZenraNia.UI.Controllers
                     return null;
                 }))
                 ;
-            ((ApplicationState.ArtistSelectionManager) as LibrarySelectionManager<Tuple<string, string>>)
+            ApplicationState.ArtistSelectionManager
                 .Subscribe(FSharpFunc<int, Unit>.FromConverter(x =>
                 {
                     UpdateLabelContentAsync
                     (
-                        window as FrameworkElement,
+                        window,
                         "LabelArtistCount",
                         x
                     );
@@ -235,12 +234,12 @@ namespace ZenraNia.UI.Controllers
                     return null;
                 }))
                 ;
-            ((ApplicationState.AlbumSelectionManager) as LibrarySelectionManager<Tuple<string, string, string>>)
+            ApplicationState.AlbumSelectionManager
                 .Subscribe(FSharpFunc<int, Unit>.FromConverter(x =>
                 {
                     UpdateLabelContentAsync
                     (
-                        window as FrameworkElement,
+                        window,
                         "LabelAlbumCount",
                         x
                     );
@@ -264,7 +263,7 @@ namespace ZenraNia.UI.Controllers
                     FSharpOption.Some((combo.SelectedValue.ToString()))
                     : (ApplicationState.GetDefaultLibrary() != "") ?
                         FSharpOption.Some(ApplicationState.GetDefaultLibrary())
-                        : (FSharpOption)null
+                        : null
                 ;
 
             // Insert the correct items

@@ -27,7 +27,7 @@ namespace ZenraNia.UI.Controllers
             // saved and the dialog stays open.
             if (disabled.Length == panel.Children.Count)
             {
-                MessageBoxResult result = MessageBox.Show(w, "You must enable at least one library plugin!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(w, "You must enable at least one library plugin!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             else
             {
@@ -50,7 +50,7 @@ namespace ZenraNia.UI.Controllers
             CheckBox useSpotifyHttp = (CheckBox)XAML.FindControl("CheckUseSpotifyHttp", options);
             // Fills the sources panel one checkbox per library and also fills the default-library
             // combo with the enabled ones.
-            var l = Library.Libraries().Aggregate((Panel)XAML.FindControl("LibrarySources", options), (panel, lib) => AddLibraryCheckBox(defaultLib, panel, lib));
+            Library.Libraries().Aggregate((Panel)XAML.FindControl("LibrarySources", options), (panel, lib) => AddLibraryCheckBox(defaultLib, panel, lib));
 
             // An empty default name leaves the combo without a selection.
             if (ApplicationState.GetDefaultLibrary() != "")

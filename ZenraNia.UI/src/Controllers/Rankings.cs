@@ -95,7 +95,7 @@ namespace ZenraNia.UI.Controllers
                 // thread.
                 return builder.Bind(FSharpAsync.SwitchToContext(ApplicationState.UiContext), FSharpFunc<Unit, FSharpAsync<Unit>>.FromConverter(_ =>
                 {
-                    var panel = XAML.SetPanelChildren((Panel)XAML.FindControl(panelName, page),
+                    XAML.SetPanelChildren((Panel)XAML.FindControl(panelName, page),
                         ListModule.Map(FSharpFunc<Tuple<RankingsKey, b>, TextBlock>.FromConverter(x => CreateLabel(window, x.Item1, x.Item2, clickFn)), topItems));
                     return builder.Zero();
                 }));

@@ -1,6 +1,5 @@
 using Microsoft.FSharp.Core;
 using ZenraNia.UI;
-using FSharpOption2 = Microsoft.FSharp.Core.FSharpOption<string>;
 using ZenraNia.UI.Controllers;
 using System.Windows;
 using System.Windows.Controls;

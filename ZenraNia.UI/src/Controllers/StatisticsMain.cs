@@ -25,9 +25,7 @@ namespace ZenraNia.UI.Controllers
         /// </summary>
         internal static void LoadColumnChart<a, b, c>(Window window, Grid panel, string title, string key, bool shouldAverage, FSharpFunc<ILibrary, FSharpFunc<Level, FSharpFunc<bool, FSharpFunc<FSharpList<string>, FSharpFunc<FSharpList<string>, FSharpFunc<FSharpList<string>, a>>>>>> fn) where a : IEnumerable<Tuple<b, c>>
         {
-            Grid page;
-
-            page = (Grid)XAML.LoadXaml("StackedColumnChart.xaml");
+            Grid page = (Grid)XAML.LoadXaml("StackedColumnChart.xaml");
 
             var chart = (Chart)XAML.FindControl("chart", page);
             var libraryName = ApplicationState.GetSelectedLibraryName(window);
@@ -57,9 +55,7 @@ namespace ZenraNia.UI.Controllers
         internal static void LoadChart<a, b, c>(Window window, Grid panel, string title, string key, bool shouldAverage,
             FSharpFunc<ILibrary, FSharpFunc<Level, FSharpFunc<bool, FSharpFunc<FSharpList<string>, FSharpFunc<FSharpList<string>, FSharpFunc<FSharpList<string>, a>>>>>> fn) where a : IEnumerable<Tuple<b, c>>
         {
-            Grid page;
-
-            page = (Grid)XAML.LoadXaml("Chart.xaml");
+            Grid page = (Grid)XAML.LoadXaml("Chart.xaml");
 
             var chart = (Chart)XAML.FindControl("chart", page);
             var libraryName = ApplicationState.GetSelectedLibraryName(window);
@@ -351,9 +347,7 @@ namespace ZenraNia.UI.Controllers
                 // All groups are added as definitions of a single stacked series. The series is
                 // attached to the chart only after every definition is in place.
                 StackedColumnSeries defnSeries = new StackedColumnSeries();
-                FSharpFunc<Tuple<b, FSharpList<Tuple<c, int>>>, Unit> fn;
-                fn = new StatisticsMain.AddSeriesAction<c, b>(defnSeries);
-                SeqModule.Iterate<Tuple<b, FSharpList<Tuple<c, int>>>>(fn, actualResults);
+                SeqModule.Iterate<Tuple<b, FSharpList<Tuple<c, int>>>>(new StatisticsMain.AddSeriesAction<c, b>(defnSeries), actualResults);
 
                 chart.Series.Add(defnSeries);
 
@@ -389,12 +383,10 @@ namespace ZenraNia.UI.Controllers
 
             public override FSharpAsync<Unit> Invoke(Unit unitVar)
             {
-                IEnumerable<Tuple<b, c>> results;
                 // Release years are always fetched with shouldAverage false, whatever the caller
                 // passed. The results are cached because they are enumerated twice, once for the
                 // categories and once for the grouping.
-                IEnumerable<Tuple<b, c>> rawResults = StatisticsMain.GetResults<ILibrary, Level, bool, a>(fn, lib, level, false);
-                results = SeqModule.Cache<Tuple<b, c>>(rawResults);
+                IEnumerable<Tuple<b, c>> results = SeqModule.Cache<Tuple<b, c>>(StatisticsMain.GetResults<ILibrary, Level, bool, a>(fn, lib, level, false));
                 // Categories are the distinct values of the results, sorted, and cached once so
                 // every group builds its counts against the same ordered list. For example,
                 // results (A,"1999"), (A,"2001"), (B,"1999") give the categories ["1999","2001"].
@@ -488,13 +480,11 @@ namespace ZenraNia.UI.Controllers
             /// </summary>
             public override FSharpAsync<Unit> Invoke(Unit unitVar)
             {
-                FSharpList<Tuple<b, c>> sortedResults;
-                FSharpFunc<Tuple<b, c>, c> sortMethod = new StatisticsMain.SortValueSelector<b, c>();
                 IEnumerable<Tuple<b, c>> results = StatisticsMain.GetResults<ILibrary, Level, bool, a>(fn, lib, level, shouldAverage);
                 // The results are sorted ascending by value and then reversed, so the pie series
                 // gets the largest value first. For example, values 3, 9, 5 are shown in the order
                 // 9, 5, 3.
-                sortedResults = ListModule.Reverse<Tuple<b, c>>(SeqModule.ToList<Tuple<b, c>>(SeqModule.SortBy<Tuple<b, c>, c>(sortMethod, results)));
+                FSharpList<Tuple<b, c>> sortedResults = ListModule.Reverse<Tuple<b, c>>(SeqModule.ToList<Tuple<b, c>>(SeqModule.SortBy<Tuple<b, c>, c>(new StatisticsMain.SortValueSelector<b, c>(), results)));
 
                 // As with the column chart, the results are computed off the UI thread and handed
                 // to ShowPieChart only after switching to the UI context.

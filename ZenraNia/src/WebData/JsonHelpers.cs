@@ -37,17 +37,15 @@ namespace ZenraNia.WebData
     /// </summary>
     public static FSharpOption<JToken> GetTokenElement (FSharpList<string> path, JToken obj) {
       for(;;) {
-        var currentPath = path;
-
         // A list whose TailOrNull is null is the empty list, so the whole path has been used up.
-        if(currentPath.TailOrNull == null) {
+        if(path.TailOrNull == null) {
           if(obj == null || obj.Type == JTokenType.Null) return null;
 
           return FSharpOption<JToken>.Some(obj);
         }
 
-        var rest = currentPath.TailOrNull;
-        var key = currentPath.HeadOrDefault;
+        var rest = path.TailOrNull;
+        var key = path.HeadOrDefault;
 
         if(obj == null || obj.Type == JTokenType.Null) return null;
 

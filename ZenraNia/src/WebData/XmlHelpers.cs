@@ -19,23 +19,21 @@ namespace ZenraNia.WebData
     public static IEnumerable<XElement> GetElements(FSharpList<string> path, XElement x)
     {
       for(;;) {
-        var currentPath = path;
-
         // With an empty path, this returns all direct children of x.
-        if (currentPath.TailOrNull == null) {
+        if (path.TailOrNull == null) {
           return x.Elements();
         }
         else {
           // For the last name in the path, this returns every matching child rather than only the
           // first.
-          if (currentPath.TailOrNull.TailOrNull == null) {
-            var lastName = currentPath.HeadOrDefault;
+          if (path.TailOrNull.TailOrNull == null) {
+            var lastName = path.HeadOrDefault;
             // xname builds the XName from x, so its namespace handling applies at each step.
             return x.Elements(xname(lastName, x));
           }
           else {
-            var rest = currentPath.TailOrNull;
-            var name = currentPath.HeadOrDefault;
+            var rest = path.TailOrNull;
+            var name = path.HeadOrDefault;
             x = x.Element(xname(name, x));
             path = rest;
           }

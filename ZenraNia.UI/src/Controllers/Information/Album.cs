@@ -170,11 +170,8 @@ namespace ZenraNia.UI.Controllers.Information
 
             // The two workflows are started independently with no cancellation, so they may finish
             // in either order and keep running after navigating away.
-            FSharpAsync<Unit> loadLastFMStuff = LoadLastFm(window, page, artist, album);
-            FSharpAsync.Start(loadLastFMStuff, FSharpOption<CancellationToken>.None);
-
-            FSharpAsync<Unit> loadSpotifyStuff = LoadSpotify(window, page, artist, album);
-            FSharpAsync.Start(loadSpotifyStuff, FSharpOption<CancellationToken>.None);
+            FSharpAsync.Start(LoadLastFm(window, page, artist, album), FSharpOption<CancellationToken>.None);
+            FSharpAsync.Start(LoadSpotify(window, page, artist, album), FSharpOption<CancellationToken>.None);
 
             // The key combines artist and album, so the same album title by different artists gets
             // separate entries.

@@ -114,7 +114,7 @@ namespace ZenraNia.UI.Controllers.Information
 						var similarArtists = similarArtistsTmp.Value;
 						loadSimilarArtists = builder.Bind(FSharpAsync.SwitchToContext(ApplicationState.UiContext), AsyncStep(() => 
 						{
-							var panel = XAML.SetPanelChildren<System.Windows.Controls.Label>(
+							XAML.SetPanelChildren<System.Windows.Controls.Label>(
 								(Panel)XAML.FindControl("StackSimilarArtists", page), 
 								SeqModule.ToList(
 									SeqModule.Map(
@@ -171,7 +171,7 @@ namespace ZenraNia.UI.Controllers.Information
 
 								return builder.Bind(FSharpAsync.SwitchToContext(ApplicationState.UiContext), AsyncStep(() => 
 								{
-									var panel = XAML.SetPanelChildren<System.Windows.Controls.Label>(
+									XAML.SetPanelChildren<System.Windows.Controls.Label>(
 										(Panel)XAML.FindControl("AllAlbums", page), 
 										SeqModule.ToList(
 											SeqModule.Map(
@@ -326,7 +326,7 @@ namespace ZenraNia.UI.Controllers.Information
 						return builder.Bind(FSharpAsync.SwitchToContext(ApplicationState.UiContext), AsyncStep(() => 
 						{
 							var stack = (StackPanel)XAML.FindControl("StackRecordLabels", page);
-							var labels = XAML.SetPanelChildren<System.Windows.Controls.Label>(stack, SeqModule.ToList(
+							XAML.SetPanelChildren<System.Windows.Controls.Label>(stack, SeqModule.ToList(
 								SeqModule.Map(
 									FSharpFunc<string, System.Windows.Controls.Label>.FromConverter(name => CreateLabelLabel(window, name)), 
 									recordLabels)));
@@ -347,10 +347,10 @@ namespace ZenraNia.UI.Controllers.Information
 
 			// Started without a cancellation token, so the workflows keep running after navigating
 			// away and will still update this page object.
-			FSharpAsync.Start(Controllers.Information.Artist.LoadLastFm(window, page, artistName), (FSharpOption<System.Threading.CancellationToken>)null);
-			FSharpAsync.Start(Controllers.Information.Artist.LoadOwnedAlbums(window, page, ApplicationState.GetMediaLibrary(window), artistName), (FSharpOption<System.Threading.CancellationToken>)null);
-			FSharpAsync.Start(Controllers.Information.Artist.LoadSpotify(window, (System.Windows.Controls.Label)XAML.FindControl("SpotifyLink", page), artistName), (FSharpOption<System.Threading.CancellationToken>)null);
-			FSharpAsync.Start(Controllers.Information.Artist.LoadMusicBrainz(window, page, artistName), (FSharpOption<System.Threading.CancellationToken>)null);
+			FSharpAsync.Start(Controllers.Information.Artist.LoadLastFm(window, page, artistName), null);
+			FSharpAsync.Start(Controllers.Information.Artist.LoadOwnedAlbums(window, page, ApplicationState.GetMediaLibrary(window), artistName), null);
+			FSharpAsync.Start(Controllers.Information.Artist.LoadSpotify(window, (System.Windows.Controls.Label)XAML.FindControl("SpotifyLink", page), artistName), null);
+			FSharpAsync.Start(Controllers.Information.Artist.LoadMusicBrainz(window, page, artistName), null);
 
 			ZenraNia.UI.Navigation.Navigate("ArtistInformation:" + artistName, 
 				page, window);

@@ -23,16 +23,11 @@ namespace ZenraNia.UI.Controllers.Information
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     internal static System.Windows.Controls.Label CreateArtistLabel(Window window, string name)
     {
-      System.Windows.Controls.Label label1;
-      System.Windows.Controls.Label label2 = new System.Windows.Controls.Label();
-      label2.Content = (object) name;
-      label1 = label2;
-      System.Windows.Controls.Label label = label1;
-      IEvent<System.Windows.Input.MouseButtonEventHandler, System.Windows.Input.MouseButtonEventArgs> onClick = RuntimeHelpers.CreateEvent<System.Windows.Input.MouseButtonEventHandler, System.Windows.Input.MouseButtonEventArgs>((FSharpFunc<System.Windows.Input.MouseButtonEventHandler, Unit>) new Genre.AddMouseUpHandler(label), (FSharpFunc<System.Windows.Input.MouseButtonEventHandler, Unit>) new Genre.RemoveMouseUpHandler(label), (FSharpFunc<FSharpFunc<object, FSharpFunc<System.Windows.Input.MouseButtonEventArgs, Unit>>, System.Windows.Input.MouseButtonEventHandler>) new Genre.CreateMouseUpHandler());
-      Window window1 = window;
-      string b = name;
-      CommonExtensions.AddToObservable<System.Windows.Input.MouseButtonEventArgs>((IObservable<System.Windows.Input.MouseButtonEventArgs>) onClick, (FSharpFunc<System.Windows.Input.MouseButtonEventArgs, Unit>) new Genre.ShowArtistClick(window1, b));
-      return label1;
+      System.Windows.Controls.Label label = new System.Windows.Controls.Label();
+      label.Content = name;
+      IEvent<System.Windows.Input.MouseButtonEventHandler, System.Windows.Input.MouseButtonEventArgs> onClick = RuntimeHelpers.CreateEvent<System.Windows.Input.MouseButtonEventHandler, System.Windows.Input.MouseButtonEventArgs>(new Genre.AddMouseUpHandler(label), new Genre.RemoveMouseUpHandler(label), new Genre.CreateMouseUpHandler());
+      CommonExtensions.AddToObservable<System.Windows.Input.MouseButtonEventArgs>(onClick, new Genre.ShowArtistClick(window, name));
+      return label;
     }
 
     /// <summary>
@@ -43,21 +38,21 @@ namespace ZenraNia.UI.Controllers.Information
     internal static FSharpAsync<Unit> LoadInformation(Grid page, string genreName)
     {
       FSharpAsyncBuilder builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
-      return builder.Delay<Unit>((FSharpFunc<Unit, FSharpAsync<Unit>>) new Genre.LoadInformationBody(page, genreName, builder));
+      return builder.Delay<Unit>(new Genre.LoadInformationBody(page, genreName, builder));
     }
 
     [CompilationArgumentCounts(new int[] { 1, 1, 1, 1 })]
     internal static FSharpAsync<Unit> LoadOwnedArtists(Window window, Grid page, ILibrary lib, string genre)
     {
       FSharpAsyncBuilder builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
-      return builder.Delay<Unit>((FSharpFunc<Unit, FSharpAsync<Unit>>) new Genre.LoadOwnedArtistsBody(window, page, lib, genre, builder));
+      return builder.Delay<Unit>(new Genre.LoadOwnedArtistsBody(window, page, lib, genre, builder));
     }
 
     [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
     internal static FSharpAsync<Unit> LoadFreebaseArtists(Window window, Grid page, string genreName)
     {
       FSharpAsyncBuilder builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
-      return builder.Delay<Unit>((FSharpFunc<Unit, FSharpAsync<Unit>>) new Genre.LoadFreebaseArtistsBody(window, page, genreName, builder));
+      return builder.Delay<Unit>(new Genre.LoadFreebaseArtistsBody(window, page, genreName, builder));
     }
 
     /// <summary>
@@ -72,11 +67,11 @@ namespace ZenraNia.UI.Controllers.Information
       XAML.SetControlContents<string>("GenreHeading", page, genre);
       // FSharpAsync.Start runs the body on the thread pool, so the web lookups do not block the UI
       // thread. A null option means no cancellation token is supplied.
-      FSharpAsync.Start(Genre.LoadInformation(page, genre), (FSharpOption<CancellationToken>) null);
-      FSharpAsync.Start(Genre.LoadOwnedArtists(window, page, ApplicationState.GetMediaLibrary(window), genre), (FSharpOption<CancellationToken>) null);
-      FSharpAsync.Start(Genre.LoadFreebaseArtists(window, page, genre), (FSharpOption<CancellationToken>) null);
+      FSharpAsync.Start(Genre.LoadInformation(page, genre), null);
+      FSharpAsync.Start(Genre.LoadOwnedArtists(window, page, ApplicationState.GetMediaLibrary(window), genre), null);
+      FSharpAsync.Start(Genre.LoadFreebaseArtists(window, page, genre), null);
       // The navigation key includes the genre name, so each genre gets a distinct entry.
-      ZenraNia.UI.Navigation.Navigate("GenreInformation:" + genre, (FrameworkElement) page, window);
+      ZenraNia.UI.Navigation.Navigate("GenreInformation:" + genre, page, window);
     }
 
     internal static void ShowArtistInfo<T>(Window window, string artistName, T e)
@@ -96,7 +91,7 @@ namespace ZenraNia.UI.Controllers.Information
       public override Unit Invoke(System.Windows.Input.MouseButtonEventHandler eventDelegate)
       {
         this.eventTarget.MouseLeftButtonUp += eventDelegate;
-        return (Unit) null;
+        return null;
       }
     }
 
@@ -112,7 +107,7 @@ namespace ZenraNia.UI.Controllers.Information
       public override Unit Invoke(System.Windows.Input.MouseButtonEventHandler eventDelegate)
       {
         this.eventTarget.MouseLeftButtonUp -= eventDelegate;
-        return (Unit) null;
+        return null;
       }
     }
 
@@ -164,7 +159,7 @@ namespace ZenraNia.UI.Controllers.Information
       public override Unit Invoke(System.Windows.Input.MouseButtonEventArgs a)
       {
         Genre.ShowArtistInfo<System.Windows.Input.MouseButtonEventArgs>(this.window, this.artistName, a);
-        return (Unit) null;
+        return null;
       }
     }
 
@@ -214,7 +209,7 @@ namespace ZenraNia.UI.Controllers.Information
       public override FSharpAsync<Unit> Invoke(Unit unitVar)
       {
         string description = global::ZenraNia.WebData.Freebase.Genre.GetDescription(this.genreName);
-        return this.builder.Bind<Unit, Unit>(FSharpAsync.SwitchToContext(ApplicationState.UiContext), (FSharpFunc<Unit, FSharpAsync<Unit>>) new Genre.ShowDescription(this.page, this.builder, description));
+        return this.builder.Bind<Unit, Unit>(FSharpAsync.SwitchToContext(ApplicationState.UiContext), new Genre.ShowDescription(this.page, this.builder, description));
       }
     }
 
@@ -254,11 +249,8 @@ namespace ZenraNia.UI.Controllers.Information
       /// </summary>
       public override FSharpAsync<Unit> Invoke(Unit unitVar)
       {
-        Panel panel1 = (Panel) XAML.FindControl("StackArtists", this.page);
-        Panel panel2;
-        IEnumerable<string> source = this.artists;
-        Window window = this.window;
-        panel2 = XAML.SetPanelChildren<System.Windows.Controls.Label>(panel1, SeqModule.ToList<System.Windows.Controls.Label>(SeqModule.Map<string, System.Windows.Controls.Label>((FSharpFunc<string, System.Windows.Controls.Label>) new Genre.CreateOwnedArtistLabel(window), source)));
+        Panel panel = (Panel) XAML.FindControl("StackArtists", this.page);
+        XAML.SetPanelChildren<System.Windows.Controls.Label>(panel, SeqModule.ToList<System.Windows.Controls.Label>(SeqModule.Map<string, System.Windows.Controls.Label>(new Genre.CreateOwnedArtistLabel(this.window), this.artists)));
         return this.builder.Zero();
       }
     }
@@ -286,8 +278,8 @@ namespace ZenraNia.UI.Controllers.Information
       /// </summary>
       public override FSharpAsync<Unit> Invoke(Unit unitVar)
       {
-        IEnumerable<string> artists = this.lib.GetArtists((IEnumerable<string>) (object) FSharpList<string>.Cons(this.genre, FSharpList<string>.Empty));
-        return this.builder.Bind<Unit, Unit>(FSharpAsync.SwitchToContext(ApplicationState.UiContext), (FSharpFunc<Unit, FSharpAsync<Unit>>) new Genre.ShowOwnedArtists(this.window, this.page, this.builder, artists));
+        IEnumerable<string> artists = this.lib.GetArtists(FSharpList<string>.Cons(this.genre, FSharpList<string>.Empty));
+        return this.builder.Bind<Unit, Unit>(FSharpAsync.SwitchToContext(ApplicationState.UiContext), new Genre.ShowOwnedArtists(this.window, this.page, this.builder, artists));
       }
     }
 
@@ -342,11 +334,8 @@ namespace ZenraNia.UI.Controllers.Information
       /// </summary>
       public override FSharpAsync<Unit> Invoke(Unit unitVar)
       {
-        Panel panel1 = (Panel) XAML.FindControl("StackOtherArtists", this.page);
-        Panel panel2;
-        IEnumerable<string> source = this.artists;
-        Window window = this.window;
-        panel2 = XAML.SetPanelChildren<System.Windows.Controls.Label>(panel1, SeqModule.ToList<System.Windows.Controls.Label>(SeqModule.Map<string, System.Windows.Controls.Label>((FSharpFunc<string, System.Windows.Controls.Label>) new Genre.CreateOtherArtistLabel(window), source)));
+        Panel panel = (Panel) XAML.FindControl("StackOtherArtists", this.page);
+        XAML.SetPanelChildren<System.Windows.Controls.Label>(panel, SeqModule.ToList<System.Windows.Controls.Label>(SeqModule.Map<string, System.Windows.Controls.Label>(new Genre.CreateOtherArtistLabel(this.window), this.artists)));
         return this.builder.Zero();
       }
     }
@@ -372,8 +361,8 @@ namespace ZenraNia.UI.Controllers.Information
       /// </summary>
       public override FSharpAsync<Unit> Invoke(Unit unitVar)
       {
-        IEnumerable<string> artists = SeqModule.Filter<string>((FSharpFunc<string, bool>) new Genre.IsGenreNotSelected(), global::ZenraNia.WebData.Freebase.Genre.GetArtists(this.genreName));
-        return this.builder.Bind<Unit, Unit>(FSharpAsync.SwitchToContext(ApplicationState.UiContext), (FSharpFunc<Unit, FSharpAsync<Unit>>) new Genre.ShowOtherArtists(this.window, this.page, this.builder, artists));
+        IEnumerable<string> artists = SeqModule.Filter<string>(new Genre.IsGenreNotSelected(), global::ZenraNia.WebData.Freebase.Genre.GetArtists(this.genreName));
+        return this.builder.Bind<Unit, Unit>(FSharpAsync.SwitchToContext(ApplicationState.UiContext), new Genre.ShowOtherArtists(this.window, this.page, this.builder, artists));
       }
     }
   }

@@ -1,11 +1,3 @@
-using System.Linq;
-using Microsoft.FSharp.Core;
-using Microsoft.FSharp.Control;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Input;
-
 namespace ZenraNia.UI.Controllers.Information
 {
   using System.Linq;

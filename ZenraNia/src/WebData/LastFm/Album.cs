@@ -37,11 +37,10 @@ namespace ZenraNia.WebData.LastFm
     {
       try
       {
-        var key = "name";
         // The sequence is lazy, so a fault while reading track names surfaces when the caller
         // enumerates it, outside this try block.
         return FSharpOption<IEnumerable<string>>.Some(
-                    SeqModule.Map(FSharpFunc<XElement, string>.FromConverter(x => XmlHelpers.GetSubElementValue(key, x)), 
+                    SeqModule.Map(FSharpFunc<XElement, string>.FromConverter(x => XmlHelpers.GetSubElementValue("name", x)), 
                       XmlHelpers.GetSubElements(
                         FSharpList<string>.Cons("album", FSharpList<string>.Cons("tracks", FSharpList<string>.Empty)), 
                         Common.ExecuteQuery("album.getInfo", FSharpList<Tuple<string, string>>.Cons(new Tuple<string, string>("artist", artist), FSharpList<Tuple<string, string>>.Cons(new Tuple<string, string>("album", album), FSharpList<Tuple<string, string>>.Empty))))));
@@ -58,12 +57,10 @@ namespace ZenraNia.WebData.LastFm
       {
         var images = XmlHelpers.GetElements(FSharpList<string>.Cons("album", FSharpList<string>.Cons("image", FSharpList<string>.Empty)), 
                             Common.ExecuteQuery("album.getInfo", FSharpList<Tuple<string, string>>.Cons(new Tuple<string, string>("artist", artist), FSharpList<Tuple<string, string>>.Cons(new Tuple<string, string>("album", album), FSharpList<Tuple<string, string>>.Empty))));
-        var attribute = "size";
-        var value = "mega";
 
         // SeqModule.Find throws when no image has size="mega", and that lands in the catch and
         // returns null.
-        var imageUrl = XmlHelpers.GetElementValue(SeqModule.Find(FSharpFunc<XElement, bool>.FromConverter(x => XmlHelpers.AttributeHasValue(attribute, value, x)), images));
+        var imageUrl = XmlHelpers.GetElementValue(SeqModule.Find(FSharpFunc<XElement, bool>.FromConverter(x => XmlHelpers.AttributeHasValue("size", "mega", x)), images));
         // A blank or whitespace-only URL counts as no image.
         if (imageUrl.Trim() == string.Empty) return null;
         return FSharpOption<string>.Some(imageUrl);

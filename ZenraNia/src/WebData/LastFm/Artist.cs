@@ -17,10 +17,9 @@ namespace ZenraNia.WebData.LastFm
     {
       try
       {
-        var key = "name";
         // The mapping is lazy, so errors raised during enumeration are not caught here.
         return FSharpOption<IEnumerable<string>>.Some(
-                    SeqModule.Map(FSharpFunc<XElement, string>.FromConverter(x => XmlHelpers.GetSubElementValue(key, x)),
+                    SeqModule.Map(FSharpFunc<XElement, string>.FromConverter(x => XmlHelpers.GetSubElementValue("name", x)),
                       XmlHelpers.GetSubElements(
                         FSharpList<string>.Cons("artist", FSharpList<string>.Cons("similar", FSharpList<string>.Empty)), 
                         Common.ExecuteQuery("artist.getInfo", FSharpList<Tuple<string, string>>.Cons(new Tuple<string, string>("artist", artist), FSharpList<Tuple<string, string>>.Empty))))
@@ -59,12 +58,10 @@ namespace ZenraNia.WebData.LastFm
       {
         var images = XmlHelpers.GetElements(FSharpList<string>.Cons("artist", FSharpList<string>.Cons("image", FSharpList<string>.Empty)), 
                             Common.ExecuteQuery("artist.getInfo", FSharpList<Tuple<string, string>>.Cons(new Tuple<string, string>("artist", artist), FSharpList<Tuple<string, string>>.Empty)));
-        var attribute = "size";
-        var value = "mega";
 
         // Picks the image with size="mega". If there is none, Find throws and the method returns
         // null.
-        var imageUrl = XmlHelpers.GetElementValue(SeqModule.Find(FSharpFunc<XElement, bool>.FromConverter(x => XmlHelpers.AttributeHasValue(attribute, value, x)), images));
+        var imageUrl = XmlHelpers.GetElementValue(SeqModule.Find(FSharpFunc<XElement, bool>.FromConverter(x => XmlHelpers.AttributeHasValue("size", "mega", x)), images));
         if (imageUrl.Trim() == string.Empty) return null;
         return FSharpOption<string>.Some(imageUrl);
       }

@@ -56,9 +56,9 @@ namespace ZenraNia.WebData.LastFm
       /// </summary>
       public override Unit Invoke(Tuple<string, string> tupledArg)
       {
-        string item = tupledArg.Item1;
-        string item2 = tupledArg.Item2;
-        this.web.QueryString.Add(item, Uri.EscapeDataString(item2));
+        string name = tupledArg.Item1;
+        string value = tupledArg.Item2;
+        this.web.QueryString.Add(name, Uri.EscapeDataString(value));
         return null;
       }
     }
