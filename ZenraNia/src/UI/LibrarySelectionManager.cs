@@ -33,7 +33,7 @@ namespace ZenraNia.UI
             int selectedLength = SetModule.Count(selectedItems);
             ListModule.Iterate(
                 FSharpFunc<FSharpFunc<int, Unit>, Unit>.FromConverter(
-                    new Converter<FSharpFunc<int, Unit>, Unit>(lobj => lobj.Invoke(selectedLength))),
+                    new Converter<FSharpFunc<int, Unit>, Unit>(subscriber => subscriber.Invoke(selectedLength))),
                 subscriptions);
         }
 
