@@ -31,9 +31,9 @@ namespace ZenraNia.Libraries
             {
                 FSharpFunc<Tuple<Tuple<string, string>, double>, double> valueFn = FSharpFunc<Tuple<Tuple<string, string>, double>, double>.FromConverter((Tuple<Tuple<string, string>, double> tupledArg) =>
                 {
-                    Tuple<string, string> t = tupledArg.Item1;
+                    Tuple<string, string> k = tupledArg.Item1;
                     double v = tupledArg.Item2;
-                    return ZenraNia.Common.Util.GetValue(t, v);
+                    return ZenraNia.Common.Util.GetValue(k, v);
                 });
                 fn = new SumOfValues(valueFn);
             }
@@ -89,7 +89,7 @@ namespace ZenraNia.Libraries
             IEnumerable<Tuple<Tuple<string, string>, double>> filteredRows = shouldDropZeros ?
                  Microsoft.FSharp.Collections.SeqModule.Filter(FSharpFunc<Tuple<Tuple<string, string>, double>, bool>.FromConverter((Tuple<Tuple<string, string>, double> tupledArg) =>
                  {
-                     Tuple<string, string> t = tupledArg.Item1;
+                     Tuple<string, string> k = tupledArg.Item1;
                      double v = tupledArg.Item2;
                      return v > 0.0;
                  }), rows) : rows;

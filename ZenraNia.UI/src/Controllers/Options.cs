@@ -22,7 +22,7 @@ namespace ZenraNia.UI.Controllers
             var disabled = (        from i in Microsoft.FSharp.Core.Operators.OperatorIntrinsics.RangeInt32(0, 1, panel.Children.Count - 1)
                                     let c = (CheckBox)panel.Children[i]
                                     where !c.IsChecked.Value
-                                    select c.Tag.ToString()).ToList().ToArray();
+                                    select c.Tag.ToString()).ToArray();
             // Every box unchecked means no library would remain enabled, so the settings are not
             // saved and the dialog stays open.
             if (disabled.Length == panel.Children.Count)

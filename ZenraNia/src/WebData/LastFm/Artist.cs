@@ -82,7 +82,7 @@ namespace ZenraNia.WebData.LastFm
         // Only albums whose artist/name matches the requested artist exactly, case included, are
         // kept. Duplicates are dropped by Util.GetKey over name and mbid, and the first one seen
         // is kept.
-        return SeqModule.DistinctBy(FSharpFunc<Tuple<string, string>, string>.FromConverter(call => Util.GetKey(call.Item1, call.Item2)),
+        return SeqModule.DistinctBy(FSharpFunc<Tuple<string, string>, string>.FromConverter(album => Util.GetKey(album.Item1, album.Item2)),
                 SeqModule.Map(FSharpFunc<XElement, Tuple<string, string>>.FromConverter(x => new Tuple<string, string>(XmlHelpers.GetSubElementValue("name", x), XmlHelpers.GetSubElementValue("mbid", x))), 
                   SeqModule.Filter(FSharpFunc<XElement, bool>.FromConverter(x => string.Equals(XmlHelpers.GetElementValue(XmlHelpers.GetElement(FSharpList<string>.Cons("artist", FSharpList<string>.Cons("name", FSharpList<string>.Empty)), x)), artist)), 
                     XmlHelpers.GetElements(FSharpList<string>.Cons("topalbums", FSharpList<string>.Cons("album", FSharpList<string>.Empty)), 
